@@ -1,0 +1,7 @@
+namespace NeuroNodeController.Data.Interfaces
+{
+    public interface IAppConfiguration
+    {
+        int CurrentActiveProfileId { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace NeuroNodeController.Bluetooth.EventArgs
+{
+    public class DeviceRemovedEventArgs
+    {
+        public string Id { get; set; }
+    }
+}

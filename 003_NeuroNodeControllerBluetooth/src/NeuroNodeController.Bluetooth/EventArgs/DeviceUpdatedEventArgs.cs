@@ -1,0 +1,7 @@
+namespace NeuroNodeController.Bluetooth.EventArgs
+{
+    public class DeviceUpdatedEventArgs
+    {
+        public string Id { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace NeuroNodeController.Bluetooth.EventArgs
+{
+    public class NotificationReceivedEventArgs : System.EventArgs
+    {
+        public byte[] Bytes { get; set; }
+    }
+}

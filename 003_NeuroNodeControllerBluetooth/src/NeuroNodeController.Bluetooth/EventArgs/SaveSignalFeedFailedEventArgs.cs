@@ -1,0 +1,7 @@
+namespace NeuroNodeController.Bluetooth.EventArgs
+{
+    public class SaveSignalFeedFailedEventArgs
+    {
+        public string Message { get; set; }
+    }
+}

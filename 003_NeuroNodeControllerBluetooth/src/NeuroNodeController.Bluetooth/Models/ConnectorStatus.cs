@@ -1,0 +1,12 @@
+namespace NeuroNodeController.Bluetooth.Models
+{
+    public enum ConnectorStatus
+    {
+        NONE,
+        SEARCHING,
+        PAIRING,
+        PAIRED,
+        CONNECTING,
+        CONNECTED
+    }
+}
