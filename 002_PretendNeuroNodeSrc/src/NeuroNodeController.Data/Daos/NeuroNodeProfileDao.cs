@@ -679,10 +679,10 @@ namespace NeuroNodeController.Data.Daos
             // override calculations
             if (firmwareVersionSeries == FirmwareVersionSeries.H)
             {
-                profile.AdvancedSwitch = profile.LongPress ? (ushort)AdvancedSwitchingMode.LongPress : (ushort)AdvancedSwitchingMode.Disabled;
+                profile.AdvancedSwitch = profile.LongPress ? (ushort)AdvancedSwitchingMode.LongPress : (ushort)AdvancedSwitchingMode.Off;
             }
 
-            if((int)firmwareVersionSeries >= (int)FirmwareVersionSeries.C)
+            if((int)firmwareVersionSeries >= (int)FirmwareVersionSeries.L)
             {
                 profile.DeltaActivity = false;
                 profile.LongPress = profile.AdvancedSwitch == (ushort)AdvancedSwitchingMode.LongPress;
@@ -940,9 +940,9 @@ namespace NeuroNodeController.Data.Daos
 
             switch (longPress)
             {
-                case (ushort)AdvancedSwitchingMode.Disabled:
+                case (ushort)AdvancedSwitchingMode.Off:
                     {
-                        profiles[profileIndex].AdvancedSwitch = (ushort)AdvancedSwitchingMode.Disabled;
+                        profiles[profileIndex].AdvancedSwitch = (ushort)AdvancedSwitchingMode.Off;
                         profiles[profileIndex].LongPress = false;
                         break;
                     }
@@ -952,15 +952,15 @@ namespace NeuroNodeController.Data.Daos
                         profiles[profileIndex].LongPress = true;
                         break;
                     }
-                case (ushort)AdvancedSwitchingMode.LowerTap:
+                case (ushort)AdvancedSwitchingMode.SecondHIDKey:
                     {
-                        profiles[profileIndex].AdvancedSwitch = (ushort)AdvancedSwitchingMode.LowerTap;
+                        profiles[profileIndex].AdvancedSwitch = (ushort)AdvancedSwitchingMode.SecondHIDKey;
                         profiles[profileIndex].LongPress = false;
                         break;
                     }
-                case (ushort)AdvancedSwitchingMode.UpperTap:
+                case (ushort)AdvancedSwitchingMode.UpperLimit:
                     {
-                        profiles[profileIndex].AdvancedSwitch = (ushort)AdvancedSwitchingMode.UpperTap;
+                        profiles[profileIndex].AdvancedSwitch = (ushort)AdvancedSwitchingMode.UpperLimit;
                         profiles[profileIndex].LongPress = false;
                         break;
                     }

@@ -1,0 +1,13 @@
+using System;
+
+namespace NeuroNodeController.Data.Models
+{
+    public class CalibrationInstruction
+    {
+        public TimeSpan Span { get; set; }
+
+        public int Switch { get; set; }
+
+        public string Display { get; set; }
+    }
+}
