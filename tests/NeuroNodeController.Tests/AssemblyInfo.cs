@@ -1,0 +1,4 @@
+using Xunit;
+
+// The tests share Settings.Default and the one simulated NeuroNode.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
