@@ -33,31 +33,31 @@ namespace NeuroNodeController.Bluetooth.Models
 
                     if (first.CompareTo("H") < 0)
                     {
-                        firmwareVersionSeries = FirmwareVersionSeries.SeriesLessThanH;
+                        firmwareVersionSeries = FirmwareVersionSeries.PRE_H;
                     }
                     else if (first.CompareTo("K") < 0)
                     {
-                        firmwareVersionSeries = FirmwareVersionSeries.SeriesH;
+                        firmwareVersionSeries = FirmwareVersionSeries.H;
                     }
                     else if (first.CompareTo("K") == 0)
                     {
-                        firmwareVersionSeries = FirmwareVersionSeries.SeriesK;
+                        firmwareVersionSeries = FirmwareVersionSeries.K;
                     }
                     else if (first.CompareTo("L") == 0)
                     {
-                        firmwareVersionSeries = FirmwareVersionSeries.SeriesL;
+                        firmwareVersionSeries = FirmwareVersionSeries.L;
                     }
                     else if (first.CompareTo("M") == 0)
                     {
-                        firmwareVersionSeries = FirmwareVersionSeries.SeriesM;
+                        firmwareVersionSeries = FirmwareVersionSeries.M;
                     }
                     else
                     {
-                        firmwareVersionSeries = FirmwareVersionSeries.SeriesNewerThanApp;
+                        firmwareVersionSeries = FirmwareVersionSeries.NEXT;
                     }
 
-                    firmwareOlderThanApp = firmwareVersionSeries < FirmwareVersionSeries.SeriesH;
-                    firmwareNewerThanApp = firmwareVersionSeries == FirmwareVersionSeries.SeriesNewerThanApp;
+                    firmwareOlderThanApp = firmwareVersionSeries < FirmwareVersionSeries.H;
+                    firmwareNewerThanApp = firmwareVersionSeries == FirmwareVersionSeries.NEXT;
                 }
             }
         }

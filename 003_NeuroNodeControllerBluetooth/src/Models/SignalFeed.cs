@@ -30,7 +30,7 @@ namespace NeuroNodeController.Bluetooth.Models
 
         public SignalFeed ToSignalFeed()
         {
-            return this;
+            return (SignalFeed)MemberwiseClone();
         }
     }
 }

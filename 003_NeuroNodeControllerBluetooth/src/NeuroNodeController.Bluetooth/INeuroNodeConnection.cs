@@ -36,6 +36,7 @@ namespace NeuroNodeController.Bluetooth
         event System.EventHandler<System.EventArgs> AccelSettingsChanged;
         event System.EventHandler<System.EventArgs> DynamicSettingsEnabledChanged;
         event System.EventHandler<System.EventArgs> ModeChanged;
+        event System.EventHandler<System.EventArgs> UpperLimitChanged;
 
         event System.EventHandler<SaveSignalFeedFailedEventArgs> SaveSignalFeedFailed;
         event System.EventHandler<SaveSignalFeedFailedEventArgs> SaveCalibrationFailed;
@@ -58,6 +59,7 @@ namespace NeuroNodeController.Bluetooth
         void OnSignalFeedChanged(SignalFeed signalFeed);
         void OnStaticSettingsChanged(double threshold, double signalOff);
         void OnModeChanged(string mode);
+        void OnUperLimitChanged(double upperLimit);
         void OnDynamicSettingsEnabledChanged(bool enabled);
         void OnAccelSettingsChanged(bool accelSwitchingIsEnabled, byte sensitivity);
         void Connect();

@@ -1,4 +1,5 @@
 using NeuroNodeController.Bluetooth.Interfaces;
+using NeuroNodeController.Bluetooth.Models;
 using NeuroNodeController.Data.Interfaces;
 
 namespace NeuroNodeController.Bluetooth.Services
@@ -77,7 +78,7 @@ namespace NeuroNodeController.Bluetooth.Services
 
         public double RetrieveMaxMicrovolts(string serialNumber)
         {
-            return 14;
+            return new NeuroNodeInfo { SerialNumber = serialNumber }.MaxMicrovolts;
         }
     }
 }

@@ -119,7 +119,7 @@ namespace NeuroNodeController.Bluetooth.Services
                 Connection.SendStaticSignalOn(Convert.ToUInt16(profile.StaticAccelThreshold));
                 Connection.SendStaticSignalOff(Convert.ToUInt16(profile.StaticAccelSignalOff));
                 // Send upper limit if user has set an advanced switch with the upper limit behavior
-                if (Connection.SupportsAdvancedSwitching() && (profile.AdvancedSwitch == (int)AdvancedSwitchingMode.UpperLimitInvert || profile.AdvancedSwitch == (int)AdvancedSwitchingMode.UpperLimitLongPressTransient))
+                if (Connection.SupportsAdvancedSwitching() && (profile.AdvancedSwitch == (int)AdvancedSwitchingMode.UpperLimit || profile.AdvancedSwitch == (int)AdvancedSwitchingMode.SecondHIDKey))
                 {
                     if (profile.DynamicScaling)
                     {
@@ -136,8 +136,8 @@ namespace NeuroNodeController.Bluetooth.Services
                 Connection.SendStaticSignalOn(ToAdUnits(profile.StaticThreshold));
                 Connection.SendStaticSignalOff(ToAdUnits(profile.StaticSignalOff));
                 // Send upper limit if user has set an advanced switch with the upper limit behavior
-                if (Connection.SupportsAdvancedSwitching() && (profile.AdvancedSwitch == (int)AdvancedSwitchingMode.UpperLimitInvert
-                    || profile.AdvancedSwitch == (int)AdvancedSwitchingMode.UpperLimitLongPressTransient))
+                if (Connection.SupportsAdvancedSwitching() && (profile.AdvancedSwitch == (int)AdvancedSwitchingMode.UpperLimit
+                    || profile.AdvancedSwitch == (int)AdvancedSwitchingMode.SecondHIDKey))
                 {
                     if (profile.DynamicScaling)
                     {
@@ -181,16 +181,16 @@ namespace NeuroNodeController.Bluetooth.Services
             {
                 switch (profile.AdvancedSwitch)
                 {
-                    case (int)AdvancedSwitchingMode.PrimaryInvert:
+                    case (int)AdvancedSwitchingMode.Off:
                         Connection.Send(Command.LONG_PRESS_OFF);
                         break;
-                    case (int)AdvancedSwitchingMode.PrimaryLongPressTransient:
+                    case (int)AdvancedSwitchingMode.LongPress:
                         Connection.Send(Command.LONG_PRESS_ON);
                         break;
-                    case (int)AdvancedSwitchingMode.UpperLimitInvert:
+                    case (int)AdvancedSwitchingMode.UpperLimit:
                         Connection.Send(Command.UPPER_LIMIT_ON);
                         break;
-                    case (int)AdvancedSwitchingMode.UpperLimitLongPressTransient:
+                    case (int)AdvancedSwitchingMode.SecondHIDKey:
                         Connection.Send(Command.ADVANCED_SWITCH_ON);
                         SendAdvancedHIDKey(profile.SecondHIDKey);
                         break;

@@ -4,6 +4,12 @@ using System.Reflection;
 using Castle.DynamicProxy;
 using Microsoft.Extensions.DependencyInjection;
 using System.Linq;
+using NeuroNodeController.Bluetooth.Handlers;
+using NeuroNodeController.Bluetooth.Interfaces;
+using NeuroNodeController.Bluetooth.Services;
+using NeuroNodeController.Data;
+using NeuroNodeController.Data.Daos;
+using NeuroNodeController.Data.Interfaces;
 
 namespace NeuroNodeController.Bluetooth.ServiceCollectionExtensions
 {
@@ -13,6 +19,19 @@ namespace NeuroNodeController.Bluetooth.ServiceCollectionExtensions
             where TFactory : class
         {
             services.AddSingleton<TFactory>(CreateFactory<TFactory>);
+            return services;
+        }
+
+        public static IServiceCollection AddNeuroNodeController(this IServiceCollection services)
+        {
+            services.AddSingleton<IAppConfiguration, AppConfiguration>();
+            services.AddSingleton<INeuroNodeInfoDao, NeuroNodeInfoDao>();
+            services.AddSingleton<INeuroNodeProfileDao, NeuroNodeProfileDao>();
+            services.AddAutoFactory<INotificationHandlerFactory>();
+            services.AddSingleton<IHandlerFactory, HandlerFactory>();
+            services.AddSingleton<INeuroNodeInfoService, NeuroNodeInfoService>();
+            services.AddSingleton<INeuroNodeConnection, NeuroNodeConnection>();
+            services.AddSingleton<INeuroNodeService, NeuroNodeService>();
             return services;
         }
 

@@ -211,6 +211,7 @@ namespace NeuroNodeController.Bluetooth
 
         public void OnUperLimitChanged(double upperLimit)
         {
+            UpperLimitChanged?.Invoke(this, new System.EventArgs());
         }
 
         public void OnAccelSettingsChanged(bool accelSwitchingIsEnabled, byte sensitivity)

@@ -50,6 +50,8 @@ namespace NeuroNodeController.Bluetooth.Handlers
                     NeuroNodeProfileDao.UpdateUpperLimit(upperLimit, false, false);
                 }
             }
+
+            Connection.OnUperLimitChanged(settings.UpperLimit);
         }
 
         override public UpperLimitSettings Parse()

@@ -5,7 +5,7 @@ using Windows.Storage.Streams;
 
 namespace NeuroNodeController.Bluetooth.Utils
 {
-    public class ByteUtils
+    public static class ByteUtils
     {
         public static byte[] ToBytes(IBuffer buffer)
         {
@@ -13,7 +13,7 @@ namespace NeuroNodeController.Bluetooth.Utils
             return bytes;
         }
 
-        public static string ToHex(byte[] bytes)
+        public static string ToHex(this byte[] bytes)
         {
             var hex = new StringBuilder(bytes.Length * 2);
             foreach (var b in bytes)
@@ -23,7 +23,7 @@ namespace NeuroNodeController.Bluetooth.Utils
             return hex.ToString();
         }
 
-        public static string ToAscii(byte[] bytes)
+        public static string ToAscii(this byte[] bytes)
         {
             return Encoding.ASCII.GetString(bytes);
         }
