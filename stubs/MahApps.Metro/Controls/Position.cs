@@ -1,0 +1,11 @@
+// Stand-in for MahApps.Metro.Controls.Position: the window side a Flyout sits against.
+namespace MahApps.Metro.Controls
+{
+    public enum Position
+    {
+        Left,
+        Right,
+        Top,
+        Bottom
+    }
+}
