@@ -23,7 +23,7 @@ using NeuroNodeController.Data.Models;
 using NeuroNodeController.Bluetooth.Models;
 using NeuroNodeController.Bluetooth;
 using NeuroNodeController.Bluetooth.Utils;
-using NeuroNodeController.UI.Extensions;
+using NeuroNodeController.Localization.Extensions;
 using System.Windows.Input;
 using MahApps.Metro.Controls;
 using NeuroNodeController.UI.Models;
@@ -152,6 +152,34 @@ namespace NeuroNodeController.UI.UserControls
 
         public MainWindow MainWindow { get; set; }
         public SettingsScreen SettingsScreen { get; set; }
+
+        public GraphScreen()
+        {
+            UpperLimitChartValues = new GearedValues<MeasureModel>();
+            ThresholdChartValues = new GearedValues<MeasureModel>();
+            AmplitudeChartValues = new GearedValues<MeasureModel>();
+            SignalOffChartValues = new GearedValues<MeasureModel>();
+            AccelXChartValues = new GearedValues<MeasureModel>();
+            AccelYChartValues = new GearedValues<MeasureModel>();
+            AccelZChartValues = new GearedValues<MeasureModel>();
+            AccelAverageChartValues = new GearedValues<MeasureModel>();
+            AccelDeltaChartValues = new GearedValues<MeasureModel>();
+            DateTimeFormatter = value => TimeSpan.FromMilliseconds(value).ToString(@"mm\:ss");
+            YAxisFormatter = value => string.Format("{0:0}", value);
+            YAxisRightFormatter = value => string.Format("{0:0}", value);
+
+            _neuroNodeInfo = new NeuroNodeInfo();
+            _info = Application.GetResourceStream(new Uri("/Sounds/beep.wav", UriKind.Relative));
+            _beep = new SoundPlayer(_info.Stream);
+            _beep.Load();
+
+            InitializeComponent();
+            DataContext = this;
+            IsVisibleChanged += OnVisibilityChanged;
+
+            new Thread(GraphScroll) { IsBackground = true }.Start();
+        }
+
         private void OnVisibilityChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if ((bool)e.NewValue)
@@ -195,6 +223,8 @@ namespace NeuroNodeController.UI.UserControls
             Connection.ModeChanged += new EventHandler<System.EventArgs>(OnModeChanged);
             Connection.InfoChanged -= new EventHandler<InfoChangedEventArgs>(OnNeuroNodeInfoChanged);
             Connection.InfoChanged += new EventHandler<InfoChangedEventArgs>(OnNeuroNodeInfoChanged);
+            Connection.UpperLimitChanged -= new EventHandler<System.EventArgs>(OnUpperLimitChanged);
+            Connection.UpperLimitChanged += new EventHandler<System.EventArgs>(OnUpperLimitChanged);
         }
         
 
@@ -206,7 +236,7 @@ namespace NeuroNodeController.UI.UserControls
                 _lastSignalFeedAt = System.DateTime.Now;
                 
 
-                if (Connection.RetrieveFirmwareVersionSeries() == FirmwareVersionSeries.Emg)
+                if (!_accelSwitchingIsEnabled)
                 {
                     CheckSignal(args.Threshold, args.Amplitude, args.SignalOff);
                 }

@@ -6,7 +6,7 @@ using NeuroNodeController.Data.Models;
 using NeuroNodeController.Data.Interfaces;
 using System.ComponentModel;
 using System.Windows.Media;
-using NeuroNodeController.UI.Extensions;
+using NeuroNodeController.Localization.Extensions;
 using NeuroNodeController.Bluetooth;
 using NeuroNodeController.UI.Models;
 using NeuroNodeController.Bluetooth.Interfaces;
@@ -103,10 +103,12 @@ namespace NeuroNodeController.UI.UserControls
             {
                 _graphswitchingmode = value;
                 OnPropertyChanged("GraphSwitchingMode");
+                cbEMG.IsChecked = value == SwitchingMode.EMG;
+                cbSpatial.IsChecked = value == SwitchingMode.SPATIAL;
 
                 if (_profile != null)
                 {
-                    if (value == SwitchingMode.DynAccel)
+                    if (value == SwitchingMode.SPATIAL)
                     {
                         _accelSwitchingIsEnabled = true;
                     }
@@ -124,6 +126,7 @@ namespace NeuroNodeController.UI.UserControls
         public SettingsScreen()
         {
             InitializeComponent();
+            DataContext = this;
             
             IsVisibleChanged -= OnVisibilityChanged;
             IsVisibleChanged += OnVisibilityChanged;
@@ -231,7 +234,7 @@ namespace NeuroNodeController.UI.UserControls
 
             profile.DynamicSignalOff = Convert.ToInt16(DynamicSignalOff.Value);
 
-            if (GraphSwitchingMode == SwitchingMode.DynAccel)
+            if (GraphSwitchingMode == SwitchingMode.SPATIAL)
             {
                 profile.StaticAccelThreshold = Convert.ToInt16(StaticSignalOn.Value);
                 profile.StaticAccelUpperLimit = Convert.ToInt16(StaticUpperLimit.Value);
@@ -324,12 +327,12 @@ namespace NeuroNodeController.UI.UserControls
                       
                 if (_accelSwitchingIsEnabled)
                 {
-                    GraphSwitchingMode = SwitchingMode.DynAccel; 
+                    GraphSwitchingMode = SwitchingMode.SPATIAL; 
                     YAxisMax.Value = _profile.SpatialYAxisMax;
                 }
                 else
                 {
-                    GraphSwitchingMode = SwitchingMode.Amplitude;
+                    GraphSwitchingMode = SwitchingMode.EMG;
                     YAxisMax.Value = _profile.YAxisMax;
                 }
 
@@ -341,12 +344,12 @@ namespace NeuroNodeController.UI.UserControls
 
             if (_accelSwitchingIsEnabled)
             {
-                GraphSwitchingMode = SwitchingMode.DynAccel;
+                GraphSwitchingMode = SwitchingMode.SPATIAL;
                 YAxisMax.Value = _profile.SpatialYAxisMax;
                 return;
             }
 
-            GraphSwitchingMode = SwitchingMode.Link_1ch_Amplitude;
+            GraphSwitchingMode = SwitchingMode.OTHER;
             YAxisMax.Value = _profile.YAxisMax;
         }
 
@@ -807,6 +810,18 @@ namespace NeuroNodeController.UI.UserControls
         private void ZScaling_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             ZScalingLabel.Content = string.Format("{1}: {0:0.0}", e.NewValue, ResourceProvider.Get("ZCoordinateScaling"));
+        }
+
+        private void SwitchingMode_Click(object sender, RoutedEventArgs e)
+        {
+            if (sender == cbSpatial && cbSpatial.IsChecked == true)
+            {
+                GraphSwitchingMode = SwitchingMode.SPATIAL;
+            }
+            else
+            {
+                GraphSwitchingMode = OtherSwitchingIsEnabled ? SwitchingMode.OTHER : SwitchingMode.EMG;
+            }
         }
 
         private void UpdatePreferences(Preferences preferences)

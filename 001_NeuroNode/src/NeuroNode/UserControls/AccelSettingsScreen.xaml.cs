@@ -5,7 +5,7 @@ using NeuroNodeController.Bluetooth.Interfaces;
 using NeuroNodeController.Bluetooth.Utils;
 using NeuroNodeController.Data.Interfaces;
 using NeuroNodeController.Data.Models;
-using NeuroNodeController.UI.Extensions;
+using NeuroNodeController.Localization.Extensions;
 using NeuroNodeController.UI.Models;
 using NeuroNodeController.UI.Properties;
 using System;
@@ -76,7 +76,7 @@ namespace NeuroNodeController.UI.UserControls
             {
                 if (_advancedSwitch != value)
                 {
-                    if (value == AdvancedSwitchingMode.HidKey)
+                    if (value == AdvancedSwitchingMode.SecondHIDKey)
                     {
                         AdvHidKeyLabel.IsEnabled = true;
                         AdvHidKeyOptions.IsEnabled = true;
@@ -95,6 +95,7 @@ namespace NeuroNodeController.UI.UserControls
         public AccelSettingsScreen()
         {
             InitializeComponent();
+            DataContext = this;
 
             // Remove handler for Window.IsVisibleChanged
             IsVisibleChanged -= OnVisibilityChanged;
@@ -173,13 +174,13 @@ namespace NeuroNodeController.UI.UserControls
                     AdvancedSwitch = AdvancedSwitchingMode.Off;
                     break;
                 case 1:
-                    AdvancedSwitch = AdvancedSwitchingMode.Simple;
+                    AdvancedSwitch = AdvancedSwitchingMode.LongPress;
                     break;
                 case 3:
-                    AdvancedSwitch = AdvancedSwitchingMode.Direct_Select;
+                    AdvancedSwitch = AdvancedSwitchingMode.UpperLimit;
                     break;
                 case 4:
-                    AdvancedSwitch = AdvancedSwitchingMode.HidKey;
+                    AdvancedSwitch = AdvancedSwitchingMode.SecondHIDKey;
                     AdvHidKeyLabel.IsEnabled = true;
                     AdvHidKeyOptions.IsEnabled = true;
                     break;
@@ -300,20 +301,20 @@ namespace NeuroNodeController.UI.UserControls
             profile.Sensitivity = Convert.ToByte(Sensitivity.Value);
             profile.ShakeToWake = Convert.ToUInt16(Math.Round(ShakeToWake.Value / 1000, 1) * 1000);
 
-            if (Connection.SupportsAccelSwitching() && Properties.Settings.Default.AdvancedSwitchingEnabled)
+            if (Connection.SupportsAdvancedSwitching() && Properties.Settings.Default.AdvancedSwitchingEnabled)
             {
                 switch (AdvancedSwitch)
                 {
                     case AdvancedSwitchingMode.Off:
                         profile.AdvancedSwitch = 0;
                         break;
-                    case AdvancedSwitchingMode.Simple:
+                    case AdvancedSwitchingMode.LongPress:
                         profile.AdvancedSwitch = 1;
                         break;
-                    case AdvancedSwitchingMode.Direct_Select:
+                    case AdvancedSwitchingMode.UpperLimit:
                         profile.AdvancedSwitch = 3;
                         break;
-                    case AdvancedSwitchingMode.HidKey:
+                    case AdvancedSwitchingMode.SecondHIDKey:
                         profile.AdvancedSwitch = 4;
                         profile.SecondHIDKey = SecondKeycodeComboBox.SelectedValue.ToString();
                         break;

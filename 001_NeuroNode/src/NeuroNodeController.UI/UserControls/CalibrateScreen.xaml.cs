@@ -46,6 +46,8 @@ namespace NeuroNodeController.UI.UserControls
             {
                 _calibrationStatus = value;
                 OnPropertyChanged("CurrentCalibrationStatus");
+                StartButton.IsEnabled = value == CalibrationStatus.ValidFile || value == CalibrationStatus.Finished || value == CalibrationStatus.FinishedWithErrors;
+                BtnCancel.IsEnabled = BtnDone.IsEnabled = value == CalibrationStatus.Processing;
             }
         }
 
@@ -123,11 +125,11 @@ namespace NeuroNodeController.UI.UserControls
                         string retVal = ValidateInstructionFile(value.Value);
                         if (string.IsNullOrEmpty(retVal))
                         {
-                            CurrentCalibrationStatus = CalibrationStatus.Ready;
+                            CurrentCalibrationStatus = CalibrationStatus.ValidFile;
                         }
                         else
                         {
-                            CurrentCalibrationStatus = CalibrationStatus.NoFileSelected;
+                            CurrentCalibrationStatus = CalibrationStatus.None;
                             _ = DialogManager.ShowMessageAsync((MetroWindow)Application.Current.MainWindow, "Error", retVal, MessageDialogStyle.Affirmative, null);
                         }
                     }
@@ -147,7 +149,7 @@ namespace NeuroNodeController.UI.UserControls
 
         public void InitSettings()
         {
-            CurrentCalibrationStatus = CalibrationStatus.NoFileSelected;
+            CurrentCalibrationStatus = CalibrationStatus.None;
         }
 
         public string ElapsedTime
@@ -207,7 +209,7 @@ namespace NeuroNodeController.UI.UserControls
         public void InitFiles()
         {
             List<KeyValuePair<string, string>> dataSource = new List<KeyValuePair<string, string>>();
-            CurrentCalibrationStatus = CalibrationStatus.NoFileSelected;
+            CurrentCalibrationStatus = CalibrationStatus.None;
 
             if (InstructionFileList == null)
             {
@@ -261,11 +263,11 @@ namespace NeuroNodeController.UI.UserControls
                 string retVal = ValidateInstructionFile(InstructionFileName.Value);
                 if (string.IsNullOrEmpty(retVal))
                 {
-                    CurrentCalibrationStatus = CalibrationStatus.Ready;
+                    CurrentCalibrationStatus = CalibrationStatus.ValidFile;
                 }
                 else
                 {
-                    CurrentCalibrationStatus = CalibrationStatus.NoFileSelected;
+                    CurrentCalibrationStatus = CalibrationStatus.None;
                     _ = DialogManager.ShowMessageAsync((MetroWindow)Application.Current.MainWindow, "Error", retVal, MessageDialogStyle.Affirmative, null);
                 }
             }
@@ -506,14 +508,14 @@ namespace NeuroNodeController.UI.UserControls
 
             if (_instructions.Count == 0)
             {
-                CurrentCalibrationStatus = CalibrationStatus.NoFileSelected;
+                CurrentCalibrationStatus = CalibrationStatus.None;
                 _ = await DialogManager.ShowMessageAsync((MetroWindow)Application.Current.MainWindow, "Error", "Incorrect file format", MessageDialogStyle.Affirmative, null);
                 return;
             }
             DateTime start = DateTime.UtcNow;
             var endTime = start + TimeSpan.FromMilliseconds(4900);
             TimeSpan interval = TimeSpan.FromMilliseconds(1000);
-            CurrentCalibrationStatus = CalibrationStatus.CountDown;
+            CurrentCalibrationStatus = CalibrationStatus.Countdown;
             var duration = endTime - start;
             while (duration > TimeSpan.Zero)
             {
@@ -539,7 +541,7 @@ namespace NeuroNodeController.UI.UserControls
         private async void _PlayInstructionFile()
         {
             Connection.RecordTelemetry = true;
-            CurrentCalibrationStatus = CalibrationStatus.CountDown;
+            CurrentCalibrationStatus = CalibrationStatus.Countdown;
 
             _thisInstruction = 0;
             _totalInstructions = _instructions.Count;
@@ -551,7 +553,7 @@ namespace NeuroNodeController.UI.UserControls
             TimerStart = DateTime.Now;
             _stopWatch = new Stopwatch();
             
-            CurrentCalibrationStatus = CalibrationStatus.Start;
+            CurrentCalibrationStatus = CalibrationStatus.Processing;
             TotalTime = $"{_lastInstruction.Minutes:00}:{_lastInstruction.Seconds:00}";
 
             _stopWatch.Start();
@@ -569,7 +571,7 @@ namespace NeuroNodeController.UI.UserControls
                 {
                     while (_thisInstruction < _totalInstructions && _instructions[_thisInstruction].Span < timerTime)
                     {
-                        CurrentCalibrationStatus = CalibrationStatus.Start;
+                        CurrentCalibrationStatus = CalibrationStatus.Processing;
 
                         if (_instructions[_thisInstruction].Display == "0")
                         {
@@ -603,7 +605,7 @@ namespace NeuroNodeController.UI.UserControls
                         string retVal = ValidateCalibrationResults(result);
                         if (!string.IsNullOrEmpty(retVal))
                         {
-                            CurrentCalibrationStatus = CalibrationStatus.Failure;
+                            CurrentCalibrationStatus = CalibrationStatus.FinishedWithErrors;
                             _ = DialogManager.ShowMessageAsync((MetroWindow)Application.Current.MainWindow, "Error", retVal, MessageDialogStyle.Affirmative, null);
                         }
                     }
@@ -637,7 +639,7 @@ namespace NeuroNodeController.UI.UserControls
             result.CalculatedSignalOn = (result.LowestOfAllMaximumInsideSwitches + result.AverageOfAllInsideSwitches) / 2;
             if (AccelSwitchingIsEnabled)
             {
-                result.SwitchingMode = SwitchingMode.Accelerometer;
+                result.SwitchingMode = SwitchingMode.SPATIAL;
                 result.DynamicScaling = false;
                 SelectedMode.Text = $"{ResourceProvider.Get("Spatial")} {ResourceProvider.Get("Static")}";
                 SignalOff.Text = string.Format("{0:0.000}", result.CalculatedSignalOff);
@@ -694,7 +696,7 @@ namespace NeuroNodeController.UI.UserControls
             {
                 if (result.MaximumOutsideSwitch > insideSwitch)
                 {
-                    CurrentCalibrationStatus = CalibrationStatus.Failure;
+                    CurrentCalibrationStatus = CalibrationStatus.FinishedWithErrors;
                     CalibrationFailed?.Invoke(this, new System.EventArgs());
                     return "Maximum outside switch cannot exceed any of the maximum inside switches";
                 }
@@ -704,14 +706,14 @@ namespace NeuroNodeController.UI.UserControls
             {
                 if (result.AverageOutsideSwitch > insideSwitch)
                 {
-                    CurrentCalibrationStatus = CalibrationStatus.Failure;
+                    CurrentCalibrationStatus = CalibrationStatus.FinishedWithErrors;
                     CalibrationFailed?.Invoke(this, new System.EventArgs());
                     return "Average outside switch cannot exceed any of the average inside switches";
                 }
             }
             if (result.CalculatedSignalOn <= 0)
             {
-                CurrentCalibrationStatus = CalibrationStatus.Failure;
+                CurrentCalibrationStatus = CalibrationStatus.FinishedWithErrors;
                 CalibrationFailed?.Invoke(this, new System.EventArgs());
                 return "Calculated Signal On value cannot be less than or equal to 0";
             }
@@ -792,15 +794,15 @@ namespace NeuroNodeController.UI.UserControls
                 profile = NeuroNodeProfileDao.RetrieveAllSettings(Connection.RetrieveFirmwareVersionSeries());
             }
             profile.DynamicScaling = LatestAutoCalibrationResult.DynamicScaling;
-            if (LatestAutoCalibrationResult.SwitchingMode == SwitchingMode.Accelerometer)
+            if (LatestAutoCalibrationResult.SwitchingMode == SwitchingMode.SPATIAL)
             {
                 profile.AccelSwitching = true;
                 if (LatestAutoCalibrationResult.DynamicScaling)
                 {
                     profile.DynamicAccelThreshold = LatestAutoCalibrationResult.CalculatedSignalOn * 1000;
                     profile.DynamicSignalOff = LatestAutoCalibrationResult.CalculatedSignalOff * 1000;
-                    profile.SpatialYAxisMax = AdvancedSwitch == AdvancedSwitchingMode.GraphAndBars 
-                        || AdvancedSwitch == AdvancedSwitchingMode.GraphAndLevels
+                    profile.SpatialYAxisMax = AdvancedSwitch == AdvancedSwitchingMode.UpperLimit 
+                        || AdvancedSwitch == AdvancedSwitchingMode.SecondHIDKey
                         ? profile.DynamicAccelThreshold * Settings.Default.CalculatedYAxisMax : profile.DynamicAccelThreshold * Settings.Default.CalculatedYAxisMaxNoUpperLimit;
                     profile.DynamicAccelUpperLimit = profile.DynamicAccelThreshold * Settings.Default.CalculatedUpperLimit;
                 }
@@ -808,8 +810,8 @@ namespace NeuroNodeController.UI.UserControls
                 {
                     profile.StaticAccelThreshold = LatestAutoCalibrationResult.CalculatedSignalOn * 1000;
                     profile.StaticAccelSignalOff = LatestAutoCalibrationResult.CalculatedSignalOff * 1000;
-                    profile.SpatialYAxisMax = AdvancedSwitch == AdvancedSwitchingMode.GraphAndBars 
-                        || AdvancedSwitch == AdvancedSwitchingMode.GraphAndLevels
+                    profile.SpatialYAxisMax = AdvancedSwitch == AdvancedSwitchingMode.UpperLimit 
+                        || AdvancedSwitch == AdvancedSwitchingMode.SecondHIDKey
                         ? profile.StaticAccelThreshold * Settings.Default.CalculatedYAxisMax : profile.StaticAccelThreshold * Settings.Default.CalculatedYAxisMaxNoUpperLimit;
                     profile.StaticAccelUpperLimit = profile.StaticAccelThreshold * Settings.Default.CalculatedUpperLimit;
                 }
@@ -821,18 +823,18 @@ namespace NeuroNodeController.UI.UserControls
                 {
                     profile.DynamicThreshold = (double)Convert.ToInt16(LatestAutoCalibrationResult.CalculatedSignalOn);
                     profile.DynamicSignalOff = 100;
-                    profile.YAxisMax = AdvancedSwitch == AdvancedSwitchingMode.GraphAndBars 
-                        || AdvancedSwitch == AdvancedSwitchingMode.GraphAndLevels
+                    profile.YAxisMax = AdvancedSwitch == AdvancedSwitchingMode.UpperLimit 
+                        || AdvancedSwitch == AdvancedSwitchingMode.SecondHIDKey
                         ? profile.DynamicThreshold * Settings.Default.CalculatedYAxisMax : profile.DynamicThreshold * Settings.Default.CalculatedYAxisMaxNoUpperLimit;
-                    profile.DynamicScalingWindow = Convert.ToUInt16(20d);
+                    profile.DynamicScalingWindow = Convert.ToUInt16(20000d);
                     profile.DynamicUpperLimit = profile.DynamicThreshold * Settings.Default.CalculatedUpperLimit;
                 }
                 else
                 {
                     profile.StaticThreshold = (double)Convert.ToInt16(LatestAutoCalibrationResult.CalculatedSignalOn);
                     profile.StaticSignalOff = (double)Convert.ToInt16(LatestAutoCalibrationResult.CalculatedSignalOff);
-                    profile.YAxisMax = AdvancedSwitch == AdvancedSwitchingMode.GraphAndBars 
-                        || AdvancedSwitch == AdvancedSwitchingMode.GraphAndLevels
+                    profile.YAxisMax = AdvancedSwitch == AdvancedSwitchingMode.UpperLimit 
+                        || AdvancedSwitch == AdvancedSwitchingMode.SecondHIDKey
                         ? profile.StaticThreshold * Settings.Default.CalculatedYAxisMax : profile.StaticThreshold * Settings.Default.CalculatedYAxisMaxNoUpperLimit;
                     profile.StaticUpperLimit = profile.StaticThreshold * Settings.Default.CalculatedUpperLimit;
                 }

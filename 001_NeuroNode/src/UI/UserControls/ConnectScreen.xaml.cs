@@ -2,7 +2,7 @@ using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using NeuroNodeController.Bluetooth;
 using NeuroNodeController.Bluetooth.EventArgs;
-using NeuroNodeController.UI.Extensions;
+using NeuroNodeController.Localization.Extensions;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -41,7 +41,7 @@ namespace NeuroNodeController.UI.UserControls
             Dispatcher.Invoke(() =>
             {
                 SetStatus(args.Message);
-                if (args.Status == Bluetooth.Models.ConnectorStatus.Connected)
+                if (args.Status == Bluetooth.Models.ConnectorStatus.CONNECTED)
                 {
                     _progress = 1.0;
                 }
@@ -149,7 +149,7 @@ namespace NeuroNodeController.UI.UserControls
                 });
         }
 
-        private async void OnConnectingCanceled(object sender, EventArgs e)
+        private async void OnConnectingCanceled(object sender, System.EventArgs e)
         {
             await CancelConnecting();
         }

@@ -20,9 +20,9 @@ namespace NeuroNodeController.UI.UserControls
         #endregion
 
         #region Events
-        public event EventHandler<EventArgs> Cancel;
-        public event EventHandler<EventArgs> PinAccepted;
-        public event EventHandler<EventArgs> PinRejected;
+        public event EventHandler<System.EventArgs> Cancel;
+        public event EventHandler<System.EventArgs> PinAccepted;
+        public event EventHandler<System.EventArgs> PinRejected;
         #endregion
 
         #region Constructor
@@ -44,7 +44,7 @@ namespace NeuroNodeController.UI.UserControls
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            Cancel?.Invoke(this, new EventArgs());
+            Cancel?.Invoke(this, new System.EventArgs());
         }
 
         private void DeleteButton_Click(object sender, RoutedEventArgs e)
@@ -124,13 +124,13 @@ namespace NeuroNodeController.UI.UserControls
         {
             if (pin == VALID_PIN)
             {
-                PinAccepted?.Invoke(this, new EventArgs());
+                PinAccepted?.Invoke(this, new System.EventArgs());
             }
             else
             {
                 pin = "";
                 UpdateSelections();
-                PinRejected?.Invoke(this, new EventArgs());
+                PinRejected?.Invoke(this, new System.EventArgs());
             }
         }
 

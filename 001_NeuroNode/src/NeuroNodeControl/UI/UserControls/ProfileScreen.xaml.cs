@@ -1,6 +1,6 @@
 using NeuroNodeController.Data.Interfaces;
 using NeuroNodeController.Data.Models;
-using NeuroNodeController.UI.Extensions;
+using NeuroNodeController.Localization.Extensions;
 using NeuroNodeController.UI.Models;
 using System;
 using System.Collections.Generic;
@@ -59,6 +59,7 @@ namespace NeuroNodeController.UI.UserControls
         public ProfileScreen()
         {
             InitializeComponent();
+            DataContext = this;
         }
         #endregion
 

@@ -1,0 +1,10 @@
+namespace NeuroNodeController.UI.Models
+{
+    public enum MainMenuSelection
+    {
+        GRAPH,
+        ABOUT,
+        ADVANCED,
+        POWER
+    }
+}

@@ -1,0 +1,10 @@
+namespace NeuroNodeController.UI.Models
+{
+    public enum ProfileState
+    {
+        None,
+        Clean,
+        Dirty,
+        Device
+    }
+}

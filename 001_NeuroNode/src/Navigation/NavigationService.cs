@@ -1,0 +1,6 @@
+namespace NeuroNodeController.UI.Navigation
+{
+    public class NavigationService
+    {
+    }
+}
