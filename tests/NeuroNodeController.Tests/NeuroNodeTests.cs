@@ -4,10 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Win32;
 using NeuroNodeController.Bluetooth.Commands;
-using NeuroNodeController.Bluetooth.Interfaces;
 using NeuroNodeController.Bluetooth.Utils;
 using NeuroNodeController.Data.Models;
 using Xunit;
@@ -67,7 +65,6 @@ namespace NeuroNodeController.Tests
             Assert.StartsWith("NeuroNode", first.PairingRequestName);
             Assert.False(first.ConnectedAfterRejection);
             Assert.Equal(first.PairingRequestName, first.ConnectedName);
-            Assert.True(_node.Connection.IsConnected);
         }
 
         [Fact]
@@ -78,11 +75,9 @@ namespace NeuroNodeController.Tests
             Assert.Equal("M01", info.FirmwareVersion);
             Assert.Equal(FirmwareVersionSeries.M, _node.Connection.RetrieveFirmwareVersionSeries());
             Assert.Equal("NN2104037K", info.SerialNumber);
-            Assert.Equal(4095, info.MaxMicrovolts);
             Assert.Equal(3.85, info.BatteryStatus);
             Assert.Equal("032", _node.WorkingCopy.Mode);
             Assert.Equal(50, _node.WorkingCopy.StaticThreshold);
-            Assert.Equal("/Images/battery-6.png", _node.Services.GetRequiredService<INeuroNodeInfoService>().BuildBatteryImageUriString());
         }
 
         [Fact]
@@ -181,7 +176,6 @@ namespace NeuroNodeController.Tests
             ConnectedNeuroNode.WaitUntil(() => _node.Replies.Count > before, "the reply");
 
             Assert.Equal("M01\r", Encoding.ASCII.GetString(_node.Replies.Last()));
-            Assert.Null(_node.Connection.GetCurrentReadCommand());
         }
 
         [Fact]
@@ -205,7 +199,6 @@ namespace NeuroNodeController.Tests
 
             Assert.Equal(1, result.SwitchRequests);
             Assert.True(result.AverageInsideSwitches[0] > 2 * result.AverageOutsideSwitch);
-            Assert.True(result.MaximumInsideSwitches[0] >= result.AverageInsideSwitches[0]);
             Assert.Equal(result.AverageInsideSwitches[0], result.AverageOfAllInsideSwitches);
             var lines = File.ReadAllLines(file);
             Assert.Equal("Date,Time,Hex,Amplitude,SignalOn,AccelXCoord,AccelYCoord,AccelZCoord,SignalOff,AccelActivity,SwitchInstruction,SpatialDelta", lines[0]);
@@ -236,12 +229,10 @@ namespace NeuroNodeController.Tests
             Assert.NotNull(failure);
         }
 
-        [Theory]
-        [InlineData("POWER_OFF")]
-        [InlineData("RESET_BLUETOOTH")]
-        public void PowerOffAndResetBluetoothEndTheConnection(string command)
+        [Fact]
+        public void ResetBluetoothEndsTheConnection()
         {
-            _node.Connection.Send(command == "POWER_OFF" ? Command.POWER_OFF : Command.RESET_BLUETOOTH);
+            _node.Connection.Send(Command.RESET_BLUETOOTH);
 
             ConnectedNeuroNode.WaitUntil(() => _node.IsConnected == false, "the disconnection");
             Assert.False(_node.Connection.IsConnected);

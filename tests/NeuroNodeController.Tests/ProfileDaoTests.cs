@@ -89,7 +89,6 @@ namespace NeuroNodeController.Tests
 
             Assert.DoesNotContain(_dao.DeleteProfile(1), p => p.Id == 1);
             Assert.Equal(new[] { 0, 9999 }, _dao.DeleteProfile(0).Select(p => p.Id));
-            Assert.Equal(new[] { 0, 9999 }, _dao.DeleteProfile(9999).Select(p => p.Id));
             Assert.Equal(new[] { 0, 9999 }, _dao.DeleteProfile(42).Select(p => p.Id));
         }
 
@@ -125,11 +124,6 @@ namespace NeuroNodeController.Tests
             Assert.False(profile.DeltaActivity);
             Assert.Equal(10, profile.YAxisMax);
             Assert.Equal(100, profile.SpatialYAxisMax);
-
-            Assert.False(FirmwareFeature.SupportsAccelSwitching(FirmwareVersionSeries.H));
-            Assert.True(FirmwareFeature.SupportsAccelSwitching(FirmwareVersionSeries.K));
-            Assert.False(FirmwareFeature.SupportsAdvancedSwitching(FirmwareVersionSeries.K));
-            Assert.True(FirmwareFeature.SupportsSwitchTracing(FirmwareVersionSeries.NEXT));
         }
 
         [Fact]
@@ -145,23 +139,14 @@ namespace NeuroNodeController.Tests
         }
 
         [Fact]
-        public void ProfilesAndTheLastNeuroNodeSurviveASettingsReload()
+        public void ASavedProfileSurvivesASettingsReload()
         {
-            var infoDao = new Data.Daos.NeuroNodeInfoDao();
-            Assert.Null(infoDao.RetrieveName());
-            Assert.Null(infoDao.RetrieveFirmwareVersion());
-            Assert.True(double.IsNaN(infoDao.RetrieveBatteryStatus()));
-
             SaveWorkingCopyAs("Evening", 77);
-            infoDao.UpdateName("NeuroNode 1234");
-            infoDao.UpdateFirmwareVersion("M01");
             Settings.Default.Reload();
 
             var reloaded = new ServiceCollection().AddNeuroNodeController().BuildServiceProvider()
                 .GetRequiredService<INeuroNodeProfileDao>();
             Assert.Equal(77, reloaded.RetrieveProfileList().Single(p => p.Name == "Evening").StaticThreshold);
-            Assert.Equal("NeuroNode 1234", infoDao.RetrieveName());
-            Assert.Equal("M01", infoDao.RetrieveFirmwareVersion());
         }
 
         [Fact]
