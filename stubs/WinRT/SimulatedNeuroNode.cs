@@ -8,13 +8,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
-
-[assembly: InternalsVisibleTo("NeuroNodeController.Tests")]
 
 namespace WinRT.Simulation
 {
@@ -82,7 +79,6 @@ namespace WinRT.Simulation
         private bool _reachable = true;
         private bool _poweredOff;
         private bool _analogOn = true;
-        private bool _hidOn = true;
         private bool _feedOn;
         private long _nextFeedAt;
         private long _feedSample;
@@ -120,31 +116,6 @@ namespace WinRT.Simulation
             get { lock (_lock) { return _paired && _reachable; } }
         }
 
-        internal bool IsFeedOn
-        {
-            get { lock (_lock) { return _feedOn; } }
-        }
-
-        internal bool IsAnalogOn
-        {
-            get { lock (_lock) { return _analogOn; } }
-        }
-
-        internal bool IsHIDOn
-        {
-            get { lock (_lock) { return _hidOn; } }
-        }
-
-        internal NodeSettings Settings
-        {
-            get { lock (_lock) { return _settings.Clone(); } }
-        }
-
-        internal NodeSettings SavedSettings
-        {
-            get { lock (_lock) { return _savedSettings.Clone(); } }
-        }
-
         /// <summary>
         /// Called when a device watcher starts: a node that was powered off comes back with its saved settings, and a
         /// node that had dropped its link can be reached again (connected again, if paired).
@@ -162,7 +133,6 @@ namespace WinRT.Simulation
                 {
                     _settings = _savedSettings.Clone();
                     _analogOn = true;
-                    _hidOn = true;
                     _poweredOff = false;
                 }
                 _reachable = true;
@@ -347,11 +317,6 @@ namespace WinRT.Simulation
             if (Matches(c, "POP") || Matches(c, "POT"))
             {
                 _analogOn = Matches(c, "POP");
-                return null;
-            }
-            if (Matches(c, "1HID") || Matches(c, "0HID"))
-            {
-                _hidOn = Matches(c, "1HID");
                 return null;
             }
             if (Matches(c, "PIW"))

@@ -25,7 +25,6 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
     public enum GattClientCharacteristicConfigurationDescriptorValue
     {
-        None = 0,
         Notify = 1
     }
 

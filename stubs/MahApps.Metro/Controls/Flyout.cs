@@ -1,4 +1,4 @@
-// Stand-in for MahApps.Metro.Controls.Flyout: a panel with a header, shown against one side of the window only while IsOpen.
+// Stand-in for MahApps.Metro.Controls.Flyout: a panel with a header, shown along the top of the window only while IsOpen.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -13,7 +13,7 @@ namespace MahApps.Metro.Controls
                 new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public static readonly DependencyProperty PositionProperty =
-            DependencyProperty.Register(nameof(Position), typeof(Position), typeof(Flyout), new PropertyMetadata(Position.Left));
+            DependencyProperty.Register(nameof(Position), typeof(Position), typeof(Flyout), new PropertyMetadata(Position.Top));
 
         private ButtonBase _closeButton;
 

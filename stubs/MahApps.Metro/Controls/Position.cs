@@ -3,9 +3,6 @@ namespace MahApps.Metro.Controls
 {
     public enum Position
     {
-        Left,
-        Right,
-        Top,
-        Bottom
+        Top
     }
 }

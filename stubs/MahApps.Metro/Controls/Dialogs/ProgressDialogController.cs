@@ -57,13 +57,11 @@ namespace MahApps.Metro.Controls.Dialogs
 
         public double Minimum
         {
-            get { return _dialog.Dispatcher.Invoke(() => _progressBar.Minimum); }
             set { _dialog.Dispatcher.Invoke(() => _progressBar.Minimum = value); }
         }
 
         public double Maximum
         {
-            get { return _dialog.Dispatcher.Invoke(() => _progressBar.Maximum); }
             set { _dialog.Dispatcher.Invoke(() => _progressBar.Maximum = value); }
         }
 
