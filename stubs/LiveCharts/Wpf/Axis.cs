@@ -9,17 +9,11 @@ namespace LiveCharts.Wpf
         public static readonly DependencyProperty LabelFormatterProperty =
             DependencyProperty.Register(nameof(LabelFormatter), typeof(Func<double, string>), typeof(Axis), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty ShowLabelsProperty =
-            DependencyProperty.Register(nameof(ShowLabels), typeof(bool), typeof(Axis), new PropertyMetadata(true));
-
         public static readonly DependencyProperty MinValueProperty =
             DependencyProperty.Register(nameof(MinValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN));
 
         public static readonly DependencyProperty MaxValueProperty =
             DependencyProperty.Register(nameof(MaxValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN));
-
-        public static readonly DependencyProperty PositionProperty =
-            DependencyProperty.Register(nameof(Position), typeof(AxisPosition), typeof(Axis), new PropertyMetadata(AxisPosition.LeftBottom));
 
         public Func<double, string> LabelFormatter
         {
@@ -27,11 +21,7 @@ namespace LiveCharts.Wpf
             set { SetValue(LabelFormatterProperty, value); }
         }
 
-        public bool ShowLabels
-        {
-            get { return (bool)GetValue(ShowLabelsProperty); }
-            set { SetValue(ShowLabelsProperty, value); }
-        }
+        public bool ShowLabels { get; set; } = true;
 
         public double MinValue
         {
@@ -45,11 +35,7 @@ namespace LiveCharts.Wpf
             set { SetValue(MaxValueProperty, value); }
         }
 
-        public AxisPosition Position
-        {
-            get { return (AxisPosition)GetValue(PositionProperty); }
-            set { SetValue(PositionProperty, value); }
-        }
+        public AxisPosition Position { get; set; } = AxisPosition.LeftBottom;
 
         public Separator Separator { get; set; } = new Separator();
     }

@@ -11,15 +11,6 @@ namespace LiveCharts.Wpf
 {
     public class CartesianChart : Control
     {
-        public static readonly DependencyProperty DisableAnimationsProperty =
-            DependencyProperty.Register(nameof(DisableAnimations), typeof(bool), typeof(CartesianChart), new PropertyMetadata(false));
-
-        public static readonly DependencyProperty HoverableProperty =
-            DependencyProperty.Register(nameof(Hoverable), typeof(bool), typeof(CartesianChart), new PropertyMetadata(true));
-
-        public static readonly DependencyProperty DataTooltipProperty =
-            DependencyProperty.Register(nameof(DataTooltip), typeof(object), typeof(CartesianChart), new PropertyMetadata(null));
-
         public CartesianChart()
         {
             Series = new ObservableCollection<LineSeries>();
@@ -31,23 +22,11 @@ namespace LiveCharts.Wpf
             AxisY.CollectionChanged += OnChildrenChanged;
         }
 
-        public bool DisableAnimations
-        {
-            get { return (bool)GetValue(DisableAnimationsProperty); }
-            set { SetValue(DisableAnimationsProperty, value); }
-        }
+        public bool DisableAnimations { get; set; }
 
-        public bool Hoverable
-        {
-            get { return (bool)GetValue(HoverableProperty); }
-            set { SetValue(HoverableProperty, value); }
-        }
+        public bool Hoverable { get; set; } = true;
 
-        public object DataTooltip
-        {
-            get { return GetValue(DataTooltipProperty); }
-            set { SetValue(DataTooltipProperty, value); }
-        }
+        public object DataTooltip { get; set; }
 
         public ObservableCollection<LineSeries> Series { get; }
 

@@ -10,64 +10,22 @@ namespace LiveCharts.Wpf
         public static readonly DependencyProperty ValuesProperty =
             DependencyProperty.Register(nameof(Values), typeof(IEnumerable), typeof(LineSeries), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty StrokeProperty =
-            DependencyProperty.Register(nameof(Stroke), typeof(Brush), typeof(LineSeries), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty FillProperty =
-            DependencyProperty.Register(nameof(Fill), typeof(Brush), typeof(LineSeries), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty StrokeThicknessProperty =
-            DependencyProperty.Register(nameof(StrokeThickness), typeof(double), typeof(LineSeries), new PropertyMetadata(1.0));
-
-        public static readonly DependencyProperty LineSmoothnessProperty =
-            DependencyProperty.Register(nameof(LineSmoothness), typeof(double), typeof(LineSeries), new PropertyMetadata(0.7));
-
-        public static readonly DependencyProperty PointGeometryProperty =
-            DependencyProperty.Register(nameof(PointGeometry), typeof(Geometry), typeof(LineSeries), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty ScalesYAtProperty =
-            DependencyProperty.Register(nameof(ScalesYAt), typeof(int), typeof(LineSeries), new PropertyMetadata(0));
-
         public IEnumerable Values
         {
             get { return (IEnumerable)GetValue(ValuesProperty); }
             set { SetValue(ValuesProperty, value); }
         }
 
-        public Brush Stroke
-        {
-            get { return (Brush)GetValue(StrokeProperty); }
-            set { SetValue(StrokeProperty, value); }
-        }
+        public Brush Stroke { get; set; }
 
-        public Brush Fill
-        {
-            get { return (Brush)GetValue(FillProperty); }
-            set { SetValue(FillProperty, value); }
-        }
+        public Brush Fill { get; set; }
 
-        public double StrokeThickness
-        {
-            get { return (double)GetValue(StrokeThicknessProperty); }
-            set { SetValue(StrokeThicknessProperty, value); }
-        }
+        public double StrokeThickness { get; set; } = 1.0;
 
-        public double LineSmoothness
-        {
-            get { return (double)GetValue(LineSmoothnessProperty); }
-            set { SetValue(LineSmoothnessProperty, value); }
-        }
+        public double LineSmoothness { get; set; } = 0.7;
 
-        public Geometry PointGeometry
-        {
-            get { return (Geometry)GetValue(PointGeometryProperty); }
-            set { SetValue(PointGeometryProperty, value); }
-        }
+        public Geometry PointGeometry { get; set; }
 
-        public int ScalesYAt
-        {
-            get { return (int)GetValue(ScalesYAtProperty); }
-            set { SetValue(ScalesYAtProperty, value); }
-        }
+        public int ScalesYAt { get; set; }
     }
 }
