@@ -42,6 +42,7 @@ namespace NeuroNodeController.Tests
             Assert.Equal("Default", profiles[0].Name);
             Assert.Equal("Working Copy", profiles[1].Name);
             Assert.Equal("044", profiles[0].HIDKey);
+            Assert.False(_dao.NonDefaultProfileExists());
         }
 
         [Fact]

@@ -119,6 +119,7 @@ namespace NeuroNodeController.Data.Daos
             }
 
             var profiles = RetrieveProfileList();
+            profiles.RemoveAll(prf => prf.Id == 9999); // the working copy always exists
 
             if (profiles.Count > 1)
             {
@@ -804,6 +805,8 @@ namespace NeuroNodeController.Data.Daos
             }
 
             Id = 9999;
+            Settings.Default.CurrentActiveProfileId = Id;
+            Settings.Default.Save();
         }
 
         public void UpdateSwitchSettings(bool switching, byte sampleRate, byte sensitivity)
