@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
 using Microsoft.Win32;
 using NeuroNodeController.Bluetooth.Commands;
+using NeuroNodeController.Bluetooth.Models;
 using NeuroNodeController.Bluetooth.Utils;
 using NeuroNodeController.Data.Models;
 using Xunit;
@@ -195,14 +197,25 @@ namespace NeuroNodeController.Tests
 
             var file = Path.Combine(_folder, "calibration.csv");
             SaveFileDialog.NextFileName = file;
-            var result = _node.Connection.SaveCalibration(instructions, startTime, true);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            AutoCalibrationResult result;
+            try
+            {
+                result = _node.Connection.SaveCalibration(instructions, startTime, true);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(1, result.SwitchRequests);
             Assert.True(result.AverageInsideSwitches[0] > 2 * result.AverageOutsideSwitch);
             Assert.Equal(result.AverageInsideSwitches[0], result.AverageOfAllInsideSwitches);
             var lines = File.ReadAllLines(file);
             Assert.Equal("Date,Time,Hex,Amplitude,SignalOn,AccelXCoord,AccelYCoord,AccelZCoord,SignalOff,AccelActivity,SwitchInstruction,SpatialDelta", lines[0]);
-            Assert.Contains(lines.Skip(1), l => l.Split(',').Length == 12 && l.Split(',')[10] == "1");
+            Assert.All(lines.Skip(1).Take(lines.Length - 6), l => Assert.Equal(12, l.Split(',').Length));
+            Assert.Contains(lines.Skip(1), l => l.Split(',')[10] == "1");
             Assert.Contains("\"1\"", lines[lines.Length - 5]);
         }
 

@@ -14,7 +14,7 @@ namespace NeuroNodeController.Bluetooth.Models
 
         public UInt16 ToSlider()
         {
-            return Convert.ToUInt16(highMin * (Low - lowMin) / (highMin - lowMin));
+            return Convert.ToUInt16(Math.Max(0, highMin * (Low - lowMin) / (highMin - lowMin)));
         }
 
         public static UInt16 SliderToLow(UInt16 sliderVal)

@@ -24,8 +24,7 @@ namespace NeuroNodeController.Bluetooth.Models
 
         public string ToCsv()
         {
-            return Timestamp.ToString("yyyy-MM-dd") + "," + Timestamp.ToString("HH\\:mm\\:ss.fff") + ",\"" + Hex
-                + "\"," + Amplitude + "," + Threshold + "," + AccelXCoord + "," + AccelYCoord + "," + AccelZCoord + "," + SignalOff + "," + AccelActivity + "," + AccelAverage + "," + AccelDelta;
+            return FormattableString.Invariant($"{Timestamp:yyyy-MM-dd},{Timestamp:HH\\:mm\\:ss.fff},\"{Hex}\",{Amplitude},{Threshold},{AccelXCoord},{AccelYCoord},{AccelZCoord},{SignalOff},{AccelActivity},{AccelAverage},{AccelDelta}");
         }
 
         public SignalFeed ToSignalFeed()

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using Windows.Devices.Enumeration;
+using Windows.Foundation;
 
 namespace NeuroNodeController.Bluetooth
 {
@@ -46,6 +47,7 @@ namespace NeuroNodeController.Bluetooth
             if (_pairedWatcher == null)
             {
                 _pairedWatcher = new NeuroNodeWatcher();
+                IsPairedWatcherStopped = false;
                 _pairedWatcher.NeuroNodeFound -= OnNeuroNodeFound;
                 _pairedWatcher.NeuroNodeFound += OnNeuroNodeFound;
                 _pairedWatcher.Start();
@@ -270,11 +272,13 @@ namespace NeuroNodeController.Bluetooth
                 var device = NeuroNodeDeviceCache.GetDevice(id);
                 if (device != null && device._device != null)
                 {
-                    device._device.DeviceInformation.Pairing.Custom.PairingRequested += (s, args) =>
+                    TypedEventHandler<DeviceInformationCustomPairing, DevicePairingRequestedEventArgs> accept = (s, args) =>
                     {
                         args.Accept();
                     };
+                    device._device.DeviceInformation.Pairing.Custom.PairingRequested += accept;
                     var result = await device._device.DeviceInformation.Pairing.Custom.PairAsync(DevicePairingKinds.ConfirmOnly);
+                    device._device.DeviceInformation.Pairing.Custom.PairingRequested -= accept;
                     if (result.Status != DevicePairingResultStatus.Paired && result.Status != DevicePairingResultStatus.AlreadyPaired)
                     {
                         OnPairingFailed(id);
@@ -290,6 +294,7 @@ namespace NeuroNodeController.Bluetooth
             }
             catch (Exception)
             {
+                OnPairingFailed(id);
             }            
         }
 

@@ -78,6 +78,10 @@ namespace NeuroNodeController.Bluetooth
                     {
                         var status = await _notifyCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
                             GattClientCharacteristicConfigurationDescriptorValue.Notify);
+                        if (status != GattCommunicationStatus.Success)
+                        {
+                            _notifyCharacteristic = null;
+                        }
                     }
                     _writeCharactericstic = await GetWriteCharacteristic(_service);
 

@@ -1,10 +1,10 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 
 namespace NeuroNodeController.Bluetooth
 {
     public class NeuroNodeDeviceCache
     {
-        public static Dictionary<string, NeuroNodeDevice> _devices = new Dictionary<string, NeuroNodeDevice>();
+        public static ConcurrentDictionary<string, NeuroNodeDevice> _devices = new ConcurrentDictionary<string, NeuroNodeDevice>();
 
         public NeuroNodeDeviceCache()
         {
@@ -25,7 +25,7 @@ namespace NeuroNodeController.Bluetooth
 
         public static void RemoveDevice(string Id)
         {
-            _devices.Remove(Id);
+            _devices.TryRemove(Id, out _);
         }
 
         public static void DisposeAndRemoveDevice(string Id)
@@ -44,6 +44,7 @@ namespace NeuroNodeController.Bluetooth
             {
                 device.Dispose();
             }
+            _devices.Clear();
         }
     }
 }

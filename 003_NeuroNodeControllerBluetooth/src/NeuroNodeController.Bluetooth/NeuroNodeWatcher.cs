@@ -70,11 +70,11 @@ namespace NeuroNodeController.Bluetooth
                 if (info.Name != null && (info.Name.StartsWith("NeuroNode") || info.Name.StartsWith("NeuroStrip")))
                 {
                     bool IsConnectableObject = info.Properties.Keys.Contains("System.Devices.Aep.Bluetooth.Le.IsConnectable")
-                        && (bool)info.Properties["System.Devices.Aep.Bluetooth.Le.IsConnectable"];
+                        && info.Properties["System.Devices.Aep.Bluetooth.Le.IsConnectable"] is true;
                     bool IsConnectedObject = info.Properties.Keys.Contains("System.Devices.Aep.IsConnected")
-                        && (bool)info.Properties["System.Devices.Aep.IsConnected"];
+                        && info.Properties["System.Devices.Aep.IsConnected"] is true;
                     bool IsPairedObject = info.Properties.Keys.Contains("System.Devices.Aep.IsPaired")
-                        && (bool)info.Properties["System.Devices.Aep.IsPaired"];
+                        && info.Properties["System.Devices.Aep.IsPaired"] is true;
                     var IsPaired = info.Pairing.IsPaired;
                     NeuroNodeDevice device = new NeuroNodeDevice(info);
                     await device.Init();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Windows.Devices.Bluetooth;
@@ -25,6 +26,7 @@ namespace NeuroNodeController.Bluetooth
         private GattCharacteristic _notifyCharacteristic;
 
         private Queue<ReadCommand> _readCommandQueue = new Queue<ReadCommand>();
+        private readonly object _readCommandQueueLock = new object();
         public IHandlerFactory HandlerFactory { get; set; }
 
         public NeuroNodeInfo NeuroNodeInfo { get; set; }
@@ -106,8 +108,9 @@ namespace NeuroNodeController.Bluetooth
                     OnDynamicSettingsEnabledChanged(queryResult.DynamicScaling);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.Error(e.ToString());
             }
         }
 
@@ -151,12 +154,15 @@ namespace NeuroNodeController.Bluetooth
         {
             if (RecordTelemetry)
             {
-                _signalFeedBuffer.Enqueue(signalFeed);
-
-                //20Hz * 60s * 1m = 1200, last 1 minute ignore the rest
-                if (_signalFeedBuffer.Count > 1200)
+                lock (_signalFeedBuffer)
                 {
-                    _signalFeedBuffer.Dequeue();
+                    _signalFeedBuffer.Enqueue(signalFeed);
+
+                    //20Hz * 60s * 1m = 1200, last 1 minute ignore the rest
+                    if (_signalFeedBuffer.Count > 1200)
+                    {
+                        _signalFeedBuffer.Dequeue();
+                    }
                 }
             }
 
@@ -233,7 +239,10 @@ namespace NeuroNodeController.Bluetooth
         {
             try
             {
-                return _readCommandQueue.Count > 0 ? _readCommandQueue.Peek() : null;
+                lock (_readCommandQueueLock)
+                {
+                    return _readCommandQueue.Count > 0 ? _readCommandQueue.Peek() : null;
+                }
             }
             catch (Exception e)
             {
@@ -255,11 +264,14 @@ namespace NeuroNodeController.Bluetooth
         {
             if (command is ReadCommand readCommand)
             {
-                _readCommandQueue.Enqueue(readCommand);
-
-                if (_readCommandQueue.Count == 1)
+                lock (_readCommandQueueLock)
                 {
-                    SendNextCommand();
+                    _readCommandQueue.Enqueue(readCommand);
+
+                    if (_readCommandQueue.Count == 1)
+                    {
+                        SendNextCommand();
+                    }
                 }
             }
             else
@@ -319,7 +331,10 @@ namespace NeuroNodeController.Bluetooth
 
             if (connected)
             {
-                _readCommandQueue = new Queue<ReadCommand>();
+                lock (_readCommandQueueLock)
+                {
+                    _readCommandQueue = new Queue<ReadCommand>();
+                }
             }
 
             ConnectionStatusChanged?.Invoke(this, new ConnectionStatusChangedEventArgs(connected));
@@ -382,11 +397,14 @@ namespace NeuroNodeController.Bluetooth
         {
             if (handler.HandlesReadCommand())
             {
-                _readCommandQueue.Dequeue();
-
-                if (_readCommandQueue.Count > 0)
+                lock (_readCommandQueueLock)
                 {
-                    SendNextCommand();
+                    _readCommandQueue.Dequeue();
+
+                    if (_readCommandQueue.Count > 0)
+                    {
+                        SendNextCommand();
+                    }
                 }
             }
         }
@@ -461,7 +479,10 @@ namespace NeuroNodeController.Bluetooth
         private void OnConnectSuccess(object sender, ConnectionAttemptSuccessEventArgs args)
         {
             DisposeOfConnector();
-            _readCommandQueue = new Queue<ReadCommand>();
+            lock (_readCommandQueueLock)
+            {
+                _readCommandQueue = new Queue<ReadCommand>();
+            }
 
             StartBatteryStatusUpdate();
             _neuroNode = args.NeuroNode;
@@ -622,7 +643,11 @@ namespace NeuroNodeController.Bluetooth
                 {
                     filename = saveFileDialog.FileName;
 
-                    var selected = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
+                    List<SignalFeed> selected;
+                    lock (_signalFeedBuffer)
+                    {
+                        selected = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
+                    }
                     foreach (var line in selected)
                     {
                         line.AccelAverage = 0;
@@ -769,10 +794,10 @@ namespace NeuroNodeController.Bluetooth
             output.Add("Date,Time,Hex,Amplitude,SignalOn,AccelXCoord,AccelYCoord,AccelZCoord,SignalOff,AccelActivity,SwitchInstruction,SpatialDelta");
             output.AddRange(calibrationList.Select(s => s.ToCsv()));
             output.Add(new SignalFeed { Hex = result.SwitchRequests.ToString() }.ToCsv());
-            output.Add(new SignalFeed { Hex = result.AverageOutsideSwitch.ToString()}.ToCsv());
-            output.Add(new SignalFeed { Hex = result.MaximumOutsideSwitch.ToString()}.ToCsv());
-            output.Add(new SignalFeed { Hex = string.Join(",", result.AverageInsideSwitches)}.ToCsv());
-            output.Add(new SignalFeed { Hex = string.Join(",", result.MaximumInsideSwitches) }.ToCsv());
+            output.Add(new SignalFeed { Hex = result.AverageOutsideSwitch.ToString(CultureInfo.InvariantCulture)}.ToCsv());
+            output.Add(new SignalFeed { Hex = result.MaximumOutsideSwitch.ToString(CultureInfo.InvariantCulture)}.ToCsv());
+            output.Add(new SignalFeed { Hex = string.Join(",", result.AverageInsideSwitches.Select(v => v.ToString(CultureInfo.InvariantCulture)))}.ToCsv());
+            output.Add(new SignalFeed { Hex = string.Join(",", result.MaximumInsideSwitches.Select(v => v.ToString(CultureInfo.InvariantCulture))) }.ToCsv());
             System.IO.File.WriteAllLines(filename, output.ToArray());
         }
 
@@ -814,7 +839,11 @@ namespace NeuroNodeController.Bluetooth
             List<SignalFeed> selectedFeeds = new List<SignalFeed>();
             try
             {
-                var selected = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
+                List<SignalFeed> selected;
+                lock (_signalFeedBuffer)
+                {
+                    selected = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
+                }
                 foreach (var line in selected)
                 {
                     line.AccelAverage = 0;
@@ -962,12 +991,19 @@ namespace NeuroNodeController.Bluetooth
                     // Could incorrectly misrepresent data worst case because firmware buffer does not discard old data when AccelSwitch V3 changes AccelSensitivity
                     if (!_accelSwitchingIsEnabled)
                     {
-                        lines.AddRange(_signalFeedBuffer.Select(s => s.ToCsv()));
+                        lock (_signalFeedBuffer)
+                        {
+                            lines.AddRange(_signalFeedBuffer.Select(s => s.ToCsv()));
+                        }
                         System.IO.File.WriteAllLines(filename, lines.ToArray());
                     }
                     else
                     {
-                        var selectedLines = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
+                        List<SignalFeed> selectedLines;
+                        lock (_signalFeedBuffer)
+                        {
+                            selectedLines = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
+                        }
                         foreach (var line in selectedLines)
                         {
                             line.Amplitude = Scaled(line.AccelDelta, reverse: true);

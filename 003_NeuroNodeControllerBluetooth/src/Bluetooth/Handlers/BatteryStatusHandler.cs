@@ -2,6 +2,7 @@ using NeuroNodeController.Bluetooth.Commands;
 using NeuroNodeController.Bluetooth.Utils;
 using NeuroNodeController.Data.Interfaces;
 using System;
+using System.Globalization;
 
 namespace NeuroNodeController.Bluetooth.Handlers
 {
@@ -34,7 +35,7 @@ namespace NeuroNodeController.Bluetooth.Handlers
 
             if (c.Length > 1)
             {
-                return Convert.ToDouble(c[1].Replace("\r", "").Trim());
+                return Convert.ToDouble(c[1].Replace("\r", "").Trim(), CultureInfo.InvariantCulture);
             }
             else
             {

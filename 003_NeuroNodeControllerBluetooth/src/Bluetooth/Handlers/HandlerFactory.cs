@@ -39,7 +39,7 @@ namespace NeuroNodeController.Bluetooth.Handlers
 
         public INotificationHandler BuildHandler(byte[] bytes, ReadCommand currentReadCommand, INeuroNodeConnection connection)
         {
-            if (bytes[0] == 0x80 && bytes[1] == 0x80 && bytes.Length == 20) // signal update
+            if (bytes.Length == 20 && bytes[0] == 0x80 && bytes[1] == 0x80) // signal update
             {
                 SignalFeedHandler handler = Factory.CreateSignalFeedHandler();
                 handler.NeuroNodeInfoDao = NeuroNodeInfoDao;
