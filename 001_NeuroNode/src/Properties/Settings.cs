@@ -167,5 +167,15 @@ namespace NeuroNodeController.UI.Properties
                 this["CalculatedUpperLimit"] = value;
             }
         }
+
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("2006")]
+        public string CommandsPin
+        {
+            get
+            {
+                return (string)this["CommandsPin"];
+            }
+        }
     }
 }

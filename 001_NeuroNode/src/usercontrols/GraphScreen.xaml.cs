@@ -694,8 +694,9 @@ namespace NeuroNodeController.UI.UserControls
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _ = await DialogManager.ShowMessageAsync((MetroWindow)Application.Current.MainWindow, "Error", ex.Message, MessageDialogStyle.Affirmative, null);
             }
             IsSavingSettings = false;
             
@@ -1132,6 +1133,11 @@ namespace NeuroNodeController.UI.UserControls
 
                     Connection.SaveSignalFeed(_switchtracingisenabled);
                     
+                }
+                else
+                {
+                    BtnAutocalibrate.IsEnabled = true;
+                    return;
                 }
             }
             else

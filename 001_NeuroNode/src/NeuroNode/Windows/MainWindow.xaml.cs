@@ -265,7 +265,7 @@ namespace NeuroNodeController.UI.Windows
                 {
                     var list = NeuroNodeProfileDao.RetrieveProfileList();
                     var index = list?.FindIndex(x => x.Id == 9999);
-                    if(index.HasValue && index > 0)
+                    if(index.HasValue && index >= 0)
                     {
                         ProfileState = ProfileState.Device;
                         _profile = NeuroNodeProfileDao.SetCurrentProfile(new KeyValuePair<string,int>(list[index.Value].Name, 9999));
@@ -391,9 +391,9 @@ namespace NeuroNodeController.UI.Windows
                     GraphScreen.CurrentProfile = factory.Key;                    
                 }
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-                // do nothing
+                _ = this.ShowMessageAsync("Error", ex.Message);
             }
         }
 
@@ -954,9 +954,9 @@ namespace NeuroNodeController.UI.Windows
             };
 
             MessageDialogResult result = await this.ShowMessageAsync("Unsaved Changes Exist", "Save changes to this profile?", MessageDialogStyle.AffirmativeAndNegative, settings);
-            if (result == MessageDialogResult.Affirmative)
+            if (result == MessageDialogResult.Affirmative && !SaveSettings())
             {
-                SaveSettings();
+                return;
             }
 
             switch (nextAction)
@@ -972,7 +972,7 @@ namespace NeuroNodeController.UI.Windows
             }
         }
 
-        private void SaveSettings()
+        private bool SaveSettings()
         {
             try
             {
@@ -1034,10 +1034,13 @@ namespace NeuroNodeController.UI.Windows
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // do nothing
+                _ = this.ShowMessageAsync("Error", ex.Message);
+                return false;
             }
+
+            return true;
         }
 
         private async void ShowResetBluetoothDialog()

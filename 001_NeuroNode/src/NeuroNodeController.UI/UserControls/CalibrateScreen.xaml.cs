@@ -324,7 +324,7 @@ namespace NeuroNodeController.UI.UserControls
                     {
                         switchVal = 0;
                     }
-                    int recordIndex = records.FindIndex(tt => tt.Span.Seconds == interval.Seconds && tt.Span.Milliseconds == interval.Milliseconds);
+                    int recordIndex = records.FindIndex(tt => tt.Span.Hours == interval.Hours && tt.Span.Minutes == interval.Minutes && tt.Span.Seconds == interval.Seconds && tt.Span.Milliseconds == interval.Milliseconds);
                     if (recordIndex >= 0)
                     {
                         switch (_numberOfInstructionColumns)
@@ -396,7 +396,7 @@ namespace NeuroNodeController.UI.UserControls
                 {
                     return retVal;
                 }
-                retVal = TimeSpan.FromSeconds(time.Second);
+                retVal = new TimeSpan(0, time.Hour, 0, time.Second, time.Millisecond);
                 if (time.Minute > 0)
                 {
                     retVal = retVal.Add(TimeSpan.FromMinutes(time.Minute));
@@ -547,6 +547,7 @@ namespace NeuroNodeController.UI.UserControls
             _totalInstructions = _instructions.Count;
             _start = DateTime.Now;
 
+            _timer?.Stop();
             _timer = new DispatcherTimer();
             _timer.Tick += dispatcherTimer_Tick;
             _timer.Interval = new TimeSpan(0, 0, 0, 0, 100);

@@ -86,7 +86,7 @@ namespace NeuroNodeController.UI.UserControls
         private void Refresh_Click(object sender, RoutedEventArgs e)
         {
             string all = string.Join(Environment.NewLine, log);
-            Responses.Text = all.Substring(0, Math.Min(all.Length, MAX_MESSAGE_LENGTH));
+            Responses.Text = all.Substring(Math.Max(0, all.Length - MAX_MESSAGE_LENGTH));
         }
 
         private void Clear_Click(object sender, RoutedEventArgs e)

@@ -71,6 +71,7 @@ namespace NeuroNodeController.UI.UserControls
         public ConnectScreen()
         {
             InitializeComponent();
+            this.IsVisibleChanged += OnIsVisibleChanged;
         }
 
         public async void OnConnected()
@@ -78,11 +79,12 @@ namespace NeuroNodeController.UI.UserControls
             await CloseConnectingDialog();
         }
 
-        protected override void OnRender(System.Windows.Media.DrawingContext drawingContext)
+        private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            base.OnRender(drawingContext);
-
-            ConnectButton.IsEnabled = true;
+            if ((bool)e.NewValue)
+            {
+                ConnectButton.IsEnabled = true;
+            }
         }
 
         private async void ConnectButton_Click(object sender, RoutedEventArgs e)

@@ -1,3 +1,4 @@
+using NeuroNodeController.UI.Properties;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,7 +13,7 @@ namespace NeuroNodeController.UI.UserControls
     public partial class PinScreen : UserControl
     {
         #region Private member data
-        private const string VALID_PIN = "2006";
+        private readonly string VALID_PIN = Settings.Default.CommandsPin;
         private readonly BitmapImage _radioOffImage = new BitmapImage(new Uri("/Images/radio-off.png", UriKind.Relative));
         private readonly BitmapImage _radioOnImage = new BitmapImage(new Uri("/Images/radio-on.png", UriKind.Relative));
 
@@ -29,17 +30,20 @@ namespace NeuroNodeController.UI.UserControls
         public PinScreen()
         {
             InitializeComponent();
+            this.IsVisibleChanged += OnIsVisibleChanged;
         }
         #endregion
 
         #region Methods
 
-        protected override void OnRender(System.Windows.Media.DrawingContext drawingContext)
+        private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            base.OnRender(drawingContext);
-            // Clear PIN
-            pin = "";
-            UpdateSelections();
+            if ((bool)e.NewValue)
+            {
+                // Clear PIN
+                pin = "";
+                UpdateSelections();
+            }
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
