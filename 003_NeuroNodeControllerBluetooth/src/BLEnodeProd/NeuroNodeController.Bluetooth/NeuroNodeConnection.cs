@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -41,7 +42,8 @@ namespace NeuroNodeController.Bluetooth
 
         private readonly InfoChangedEventArgs _infoChangedEventArgs = new InfoChangedEventArgs();
 
-        private readonly Queue<SignalFeed> _signalFeedBuffer = new Queue<SignalFeed>();
+        // Filled on the notification thread and read by the saves: its enumeration is a snapshot.
+        private readonly ConcurrentQueue<SignalFeed> _signalFeedBuffer = new ConcurrentQueue<SignalFeed>();
         public Preferences Preferences { get; set; } = new Preferences();
 
         public NeuroNodeConnection(INeuroNodeInfoService neuroNodeInfoService, INeuroNodeInfoDao neuroNodeInfoDao,
@@ -154,15 +156,12 @@ namespace NeuroNodeController.Bluetooth
         {
             if (RecordTelemetry)
             {
-                lock (_signalFeedBuffer)
-                {
-                    _signalFeedBuffer.Enqueue(signalFeed);
+                _signalFeedBuffer.Enqueue(signalFeed);
 
-                    //20Hz * 60s * 1m = 1200, last 1 minute ignore the rest
-                    if (_signalFeedBuffer.Count > 1200)
-                    {
-                        _signalFeedBuffer.Dequeue();
-                    }
+                //20Hz * 60s * 1m = 1200, last 1 minute ignore the rest
+                if (_signalFeedBuffer.Count > 1200)
+                {
+                    _signalFeedBuffer.TryDequeue(out _);
                 }
             }
 
@@ -643,11 +642,7 @@ namespace NeuroNodeController.Bluetooth
                 {
                     filename = saveFileDialog.FileName;
 
-                    List<SignalFeed> selected;
-                    lock (_signalFeedBuffer)
-                    {
-                        selected = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
-                    }
+                    var selected = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
                     foreach (var line in selected)
                     {
                         line.AccelAverage = 0;
@@ -839,11 +834,7 @@ namespace NeuroNodeController.Bluetooth
             List<SignalFeed> selectedFeeds = new List<SignalFeed>();
             try
             {
-                List<SignalFeed> selected;
-                lock (_signalFeedBuffer)
-                {
-                    selected = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
-                }
+                var selected = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
                 foreach (var line in selected)
                 {
                     line.AccelAverage = 0;
@@ -991,19 +982,12 @@ namespace NeuroNodeController.Bluetooth
                     // Could incorrectly misrepresent data worst case because firmware buffer does not discard old data when AccelSwitch V3 changes AccelSensitivity
                     if (!_accelSwitchingIsEnabled)
                     {
-                        lock (_signalFeedBuffer)
-                        {
-                            lines.AddRange(_signalFeedBuffer.Select(s => s.ToCsv()));
-                        }
+                        lines.AddRange(_signalFeedBuffer.Select(s => s.ToCsv()));
                         System.IO.File.WriteAllLines(filename, lines.ToArray());
                     }
                     else
                     {
-                        List<SignalFeed> selectedLines;
-                        lock (_signalFeedBuffer)
-                        {
-                            selectedLines = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
-                        }
+                        var selectedLines = _signalFeedBuffer.Select(s => s.ToSignalFeed()).ToList();
                         foreach (var line in selectedLines)
                         {
                             line.Amplitude = Scaled(line.AccelDelta, reverse: true);
