@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Microsoft.Extensions.DependencyInjection;
@@ -110,6 +111,21 @@ namespace NeuroNodeController.Tests
             if (!SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(seconds)))
             {
                 throw new TimeoutException("Timed out waiting for " + what);
+            }
+        }
+
+        /// <summary>Runs <paramref name="action"/> on this thread under a culture whose decimal separator is a comma.</summary>
+        public static void InCommaCulture(Action action)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                action();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -197,17 +196,8 @@ namespace NeuroNodeController.Tests
 
             var file = Path.Combine(_folder, "calibration.csv");
             SaveFileDialog.NextFileName = file;
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            AutoCalibrationResult result;
-            try
-            {
-                result = _node.Connection.SaveCalibration(instructions, startTime, true);
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            AutoCalibrationResult result = null;
+            ConnectedNeuroNode.InCommaCulture(() => result = _node.Connection.SaveCalibration(instructions, startTime, true));
 
             Assert.Equal(1, result.SwitchRequests);
             Assert.True(result.AverageInsideSwitches[0] > 2 * result.AverageOutsideSwitch);
