@@ -682,20 +682,20 @@ namespace NeuroNodeController.Bluetooth
                     //PART 2: Execute calculation.
 
                     waitForOff = true;
-                    foreach (var insideSwitch in selectedFeeds)
+                    foreach (var feed in selectedFeeds)
                     {
-                        if (insideSwitch.AccelAverage > 0)
+                        if (feed.AccelAverage > 0)
                         {
                             if (waitForOff)
                             {
                                 switchIndex++;
                             }
 
-                            if (insideSwitch.Amplitude > maximumInside[switchIndex])
+                            if (feed.Amplitude > maximumInside[switchIndex])
                             {
-                                maximumInside[switchIndex] = insideSwitch.Amplitude;
+                                maximumInside[switchIndex] = feed.Amplitude;
                             }
-                            insideAccumulator += insideSwitch.Amplitude;
+                            insideAccumulator += feed.Amplitude;
                             insideCount++;
                             waitForOff = false;
                         }
@@ -709,21 +709,21 @@ namespace NeuroNodeController.Bluetooth
                                 waitForOff = true;
                             }
 
-                            if (insideSwitch.Amplitude > maximumOutside)
+                            if (feed.Amplitude > maximumOutside)
                             {
-                                maximumOutside = insideSwitch.Amplitude;
+                                maximumOutside = feed.Amplitude;
                             }
 
-                            totalOutside += insideSwitch.Amplitude;
+                            totalOutside += feed.Amplitude;
                             ampCountOutside++;
                         }
                     }
 
                     // Average of amplitudes outside of switches
-                    var switchedAverage = ampCountOutside > 0 ? totalOutside / ampCountOutside : 0;
+                    var averageOutside = ampCountOutside > 0 ? totalOutside / ampCountOutside : 0;
 
                     result.SwitchRequests = switchInstructions;
-                    result.AverageOutsideSwitch = switchedAverage;
+                    result.AverageOutsideSwitch = averageOutside;
                     result.MaximumOutsideSwitch = maximumOutside;
                     foreach (var me in averageInside)
                     {
@@ -874,20 +874,20 @@ namespace NeuroNodeController.Bluetooth
                 //PART 2: Execute calculation.
 
                 waitForOff = true;
-                foreach (var insideSwitch in selectedFeeds)
+                foreach (var feed in selectedFeeds)
                 {
-                    if (insideSwitch.AccelAverage > 0)
+                    if (feed.AccelAverage > 0)
                     {
                         if (waitForOff)
                         {
                             switchIndex++;
                         }
 
-                        if (insideSwitch.Amplitude > maximumInside[switchIndex])
+                        if (feed.Amplitude > maximumInside[switchIndex])
                         {
-                            maximumInside[switchIndex] = insideSwitch.Amplitude;
+                            maximumInside[switchIndex] = feed.Amplitude;
                         }
-                        insideAccumulator += insideSwitch.Amplitude;
+                        insideAccumulator += feed.Amplitude;
                         insideCount++;
                         waitForOff = false;
                     }
@@ -901,21 +901,21 @@ namespace NeuroNodeController.Bluetooth
                             waitForOff = true;
                         }
 
-                        if (insideSwitch.Amplitude > maximumOutside)
+                        if (feed.Amplitude > maximumOutside)
                         {
-                            maximumOutside = insideSwitch.Amplitude;
+                            maximumOutside = feed.Amplitude;
                         }
 
-                        totalOutside += insideSwitch.Amplitude;
+                        totalOutside += feed.Amplitude;
                         ampCountOutside++;
                     }
                 }
 
                 // Average of amplitudes outside of switches
-                double switchedAverage = ampCountOutside > 0 ? totalOutside / ampCountOutside : 0;
+                double averageOutside = ampCountOutside > 0 ? totalOutside / ampCountOutside : 0;
 
                 result.SwitchRequests = switchInstructions;
-                result.AverageOutsideSwitch = switchedAverage;
+                result.AverageOutsideSwitch = averageOutside;
                 result.MaximumOutsideSwitch = maximumOutside;
                 foreach (var me in averageInside)
                 {
