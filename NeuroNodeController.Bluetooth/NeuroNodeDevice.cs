@@ -117,9 +117,7 @@ namespace NeuroNodeController.Bluetooth
 
         private async Task<GattCharacteristic> GetNotifyCharacteristic(GattDeviceService service)
         {
-            var gattCharacteristic = await GetCharacteristic(_notifyId, service);
-
-            return gattCharacteristic;
+            return await GetCharacteristic(_notifyId, service);
         }
 
         private async Task<GattCharacteristic> GetCharacteristic(Guid uuid, GattDeviceService service)

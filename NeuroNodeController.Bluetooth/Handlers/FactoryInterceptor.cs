@@ -15,7 +15,7 @@ namespace NeuroNodeController.Bluetooth.Handlers
 
         public void Intercept(IInvocation invocation)
         {
-            invocation.ReturnValue = ActivatorUtilities.CreateInstance(_serviceProvider, invocation.Method.ReturnType, (object[])invocation.Arguments);
+            invocation.ReturnValue = ActivatorUtilities.CreateInstance(_serviceProvider, invocation.Method.ReturnType, invocation.Arguments);
         }
     }
 }

@@ -37,13 +37,13 @@ namespace NeuroNodeController.Data.Daos
 
                     if (profiles.Count == 0)
                     {
-                        var newprofile = CreateDefaultSettingsProfile(0, "Default");
+                        var newprofile = CreateDefaultSettingsProfile(Constants.DefaultId, "Default");
                         profiles.Add(newprofile);
                         SaveCollection(profiles);
                     }
                     else // profile list had existing profiles
                     {
-                        var defaultProfileIndex = profiles.FindIndex(prf => prf.Id == 0);
+                        var defaultProfileIndex = profiles.FindIndex(prf => prf.Id == Constants.DefaultId);
                         if (defaultProfileIndex >= 0)
                         {
                             profiles[defaultProfileIndex] = RefreshDefaultSettingsProfile(profiles[defaultProfileIndex]);
@@ -59,23 +59,23 @@ namespace NeuroNodeController.Data.Daos
                     profiles = RetrieveProfileList();
                     if (profiles.Count == 0)
                     {
-                        var newprofile = CreateDefaultSettingsProfile(0, "Default");
+                        var newprofile = CreateDefaultSettingsProfile(Constants.DefaultId, "Default");
                         profiles.Add(newprofile);
                         SaveCollection(profiles);
                     }
                 }
             }
 
-            var workingCopyIndex = profiles.FindIndex(prf => prf.Id == 9999);
+            var workingCopyIndex = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
 
             if (workingCopyIndex < 0)
             {
-                var workingCopyProfile = CreateDefaultSettingsProfile(9999, ResourceProvider.Get("WorkingCopy"));
+                var workingCopyProfile = CreateDefaultSettingsProfile(Constants.WorkingCopyId, ResourceProvider.Get("WorkingCopy"));
                 profiles.Add(workingCopyProfile);
                 SaveCollection(profiles);
             }
 
-            Id = 0; // start with default profile
+            Id = Constants.DefaultId; // start with default profile
 
             Settings.Default.CurrentActiveProfileId = Id;
         }
@@ -84,7 +84,7 @@ namespace NeuroNodeController.Data.Daos
         {
             Id = profile.Value;
             Settings.Default.CurrentActiveProfileId = profile.Value;
-            if (profile.Value != 9999)
+            if (profile.Value != Constants.WorkingCopyId)
             {
                 Settings.Default.LastUsedProfileId = profile.Value;
             }
@@ -119,7 +119,7 @@ namespace NeuroNodeController.Data.Daos
             }
 
             var profiles = RetrieveProfileList();
-            profiles.RemoveAll(prf => prf.Id == 9999); // the working copy always exists
+            profiles.RemoveAll(prf => prf.Id == Constants.WorkingCopyId); // the working copy always exists
 
             if (profiles.Count > 1)
             {
@@ -131,8 +131,7 @@ namespace NeuroNodeController.Data.Daos
                 return false;
             }
 
-            var profile = profiles[0];
-            if (ProfileEqualsDefaultSettingsProfile(profile))
+            if (ProfileEqualsDefaultSettingsProfile(profiles[0]))
             {
                 return false;
             }
@@ -174,7 +173,7 @@ namespace NeuroNodeController.Data.Daos
 
                 if (profileCollection == null || profileCollection.Count == 0)
                 {
-                    profiles.Add(CreateDefaultSettingsProfile(0, "Default"));
+                    profiles.Add(CreateDefaultSettingsProfile(Constants.DefaultId, "Default"));
                     SaveCollection(profiles);
                     return profiles;
                 }
@@ -190,7 +189,7 @@ namespace NeuroNodeController.Data.Daos
                 profiles.Add(profile);
             }
 
-            var defaultProfileIndex = profiles.FindIndex(prf => prf.Id == 0);
+            var defaultProfileIndex = profiles.FindIndex(prf => prf.Id == Constants.DefaultId);
 
             if (defaultProfileIndex >= 0)
             {
@@ -532,7 +531,7 @@ namespace NeuroNodeController.Data.Daos
                 SaveCollection(profiles);
                 Settings.Default.CurrentActiveProfileId = profiles[newProfileIndex].Id;
 
-                if (profiles[newProfileIndex].Id != 9999) // not a working copy
+                if (profiles[newProfileIndex].Id != Constants.WorkingCopyId) // not a working copy
                 {
                     Settings.Default.LastUsedProfileId = profiles[newProfileIndex].Id;
                 }
@@ -544,7 +543,7 @@ namespace NeuroNodeController.Data.Daos
             {
                 // profile name does not exist
                 // create new profile from the working copy
-                var profile = CreateProfile(profileName, 9999);
+                var profile = CreateProfile(profileName, Constants.WorkingCopyId);
                 Settings.Default.CurrentActiveProfileId = profile.Id;
                 Settings.Default.LastUsedProfileId = profile.Id;
                 Id = profile.Id;
@@ -556,7 +555,7 @@ namespace NeuroNodeController.Data.Daos
         {
             var profiles = RetrieveProfileList();
 
-            if (profileId == 0 || profileId == 9999) // default or wc profile
+            if (profileId == Constants.DefaultId || profileId == Constants.WorkingCopyId) // default or wc profile
             {
                 return profiles;
             }
@@ -621,7 +620,7 @@ namespace NeuroNodeController.Data.Daos
         public NeuroNodeProfile CreateProfile(string name, int copyFrom)
         {
             var profiles = RetrieveProfileList();
-            var maxId = profiles.Where(x => x.Id != 9999).Max(x => x.Id);
+            var maxId = profiles.Where(x => x.Id != Constants.WorkingCopyId).Max(x => x.Id);
 
             var newprofile = CreateDefaultSettingsProfile(maxId + 1, name);
 
@@ -641,7 +640,7 @@ namespace NeuroNodeController.Data.Daos
             var profiles = RetrieveProfileList();
             if (profiles == null || profiles.Count == 0)
             {
-                profiles.Add(CreateDefaultSettingsProfile(0, "Default"));
+                profiles.Add(CreateDefaultSettingsProfile(Constants.DefaultId, "Default"));
                 SaveCollection(profiles);
             }
 
@@ -657,7 +656,7 @@ namespace NeuroNodeController.Data.Daos
         public NeuroNodeProfile RetrieveWorkingCopy(FirmwareVersionSeries firmwareVersionSeries)
         {
             var profiles = RetrieveProfileList();
-            var x = profiles.FindIndex(prf => prf.Id == 9999);
+            var x = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if(x < 0)
             {
                 throw new Exception("Profile not found");
@@ -754,7 +753,7 @@ namespace NeuroNodeController.Data.Daos
             if(isWorkingCopy)
             {
 
-                var workingCopyIndex = profiles.FindIndex(prf => prf.Id == 9999);
+                var workingCopyIndex = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
                 if(workingCopyIndex < 0)
                 {
                     throw new Exception("Profile not found");
@@ -790,7 +789,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateWorkingCopy(NeuroNodeProfile profile)
         {
             var profiles = RetrieveProfileList();
-            var x = profiles.FindIndex(prf => prf.Id == 9999);
+            var x = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (x < 0)
             {
                 throw new Exception("Profile not found");
@@ -799,12 +798,12 @@ namespace NeuroNodeController.Data.Daos
             profiles[x] = CopyFromProfile(profile, profiles[x]);
             SaveCollection(profiles);
 
-            if (Id != 9999)
+            if (Id != Constants.WorkingCopyId)
             {
                 Settings.Default.LastUsedProfileId = Id;
             }
 
-            Id = 9999;
+            Id = Constants.WorkingCopyId;
             Settings.Default.CurrentActiveProfileId = Id;
             Settings.Default.Save();
         }
@@ -812,7 +811,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateSwitchSettings(bool switching, byte sampleRate, byte sensitivity)
         {
             var profiles = RetrieveProfileList();
-            var x = profiles.FindIndex(prf => prf.Id == 9999);
+            var x = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (x < 0)
             {
                 throw new Exception("Profile not found");
@@ -827,7 +826,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateScaling(byte x, byte y, byte z)
         {
             var profiles = RetrieveProfileList();
-            var profileIndex = profiles.FindIndex(prf => prf.Id == 9999);
+            var profileIndex = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (profileIndex < 0)
             {
                 throw new Exception("Profile not found");
@@ -842,7 +841,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateStaticSettings(double threshold, double signalOff)
         {
             var profiles = RetrieveProfileList();
-            var profileIndex = profiles.FindIndex(prf => prf.Id == 9999);
+            var profileIndex = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (profileIndex < 0)
             {
                 throw new Exception("Profile not found");
@@ -856,7 +855,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateStaticAccelSettings(double threshold, double signalOff)
         {
             var profiles = RetrieveProfileList();
-            var profileIndex = profiles.FindIndex(prf => prf.Id == 9999);
+            var profileIndex = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (profileIndex < 0)
             {
                 throw new Exception("Profile not found");
@@ -870,7 +869,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateDynamicThreshold(double threshold)
         {
             var profiles = RetrieveProfileList();
-            var profileIndex = profiles.FindIndex(prf => prf.Id == 9999);
+            var profileIndex = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (profileIndex < 0)
             {
                 throw new Exception("Profile not found");
@@ -883,7 +882,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateDynamicAccelThreshold(double threshold)
         {
             var profiles = RetrieveProfileList();
-            var profileIndex = profiles.FindIndex(prf => prf.Id == 9999);
+            var profileIndex = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (profileIndex < 0)
             {
                 throw new Exception("Profile not found");
@@ -896,7 +895,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateDynamicSignalOff(double signalOff)
         {
             var profiles = RetrieveProfileList();
-            var profileIndex = profiles.FindIndex(prf => prf.Id == 9999);
+            var profileIndex = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (profileIndex < 0)
             {
                 throw new Exception("Profile not found");
@@ -909,7 +908,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateDynamicScaling(bool dynamicScaling)
         {
             var profiles = RetrieveProfileList();
-            var profileIndex = profiles.FindIndex(prf => prf.Id == 9999);
+            var profileIndex = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (profileIndex < 0)
             {
                 throw new Exception("Profile not found");
@@ -922,7 +921,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateAutoBaseline(bool autoBaseline)
         {
             var profiles = RetrieveProfileList();
-            var profileIndex = profiles.FindIndex(prf => prf.Id == 9999);
+            var profileIndex = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (profileIndex < 0)
             {
                 throw new Exception("Profile not found");
@@ -935,7 +934,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateLongPress(ushort longPress)
         {
             var profiles = RetrieveProfileList();
-            var profileIndex = profiles.FindIndex(prf => prf.Id == 9999);
+            var profileIndex = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (profileIndex < 0)
             {
                 throw new Exception("Profile not found");
@@ -976,7 +975,7 @@ namespace NeuroNodeController.Data.Daos
         {
             var profiles = RetrieveProfileList();
 
-            var x = profiles.FindIndex(prf => prf.Id == 9999);
+            var x = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (x < 0)
             {
                 throw new Exception("Profile not found");
@@ -989,7 +988,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateShakeToWake(ushort millis)
         {
             var profiles = RetrieveProfileList();
-            var x = profiles.FindIndex(prf => prf.Id == 9999);
+            var x = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (x < 0)
             {
                 throw new Exception("Profile not found");
@@ -1002,7 +1001,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateUpperLimit(double upperLimit, bool AccelSwitching, bool DynamicScaling)
         {
             var profiles = RetrieveProfileList();
-            var x = profiles.FindIndex(prf => prf.Id == 9999);
+            var x = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (x < 0)
             {
                 throw new Exception("Profile not found");
@@ -1037,7 +1036,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateKeypressDelay(ushort millis)
         {
             var profiles = RetrieveProfileList();
-            var x = profiles.FindIndex(prf => prf.Id == 9999);
+            var x = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (x < 0)
             {
                 throw new Exception("Profile not found");
@@ -1050,7 +1049,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateAdvancedSwitch(ushort advancedSwitch)
         {
             var profiles = RetrieveProfileList();
-            var x = profiles.FindIndex(prf => prf.Id == 9999);
+            var x = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (x < 0)
             {
                 throw new Exception("Profile not found");
@@ -1063,7 +1062,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateDynamicScalingWindow(ushort millis)
         {
             var profiles = RetrieveProfileList();
-            var x = profiles.FindIndex(prf => prf.Id == 9999);
+            var x = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (x < 0)
             {
                 throw new Exception("Profile not found");
@@ -1076,7 +1075,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateHIDKey(string hidKey)
         {
             var profiles = RetrieveProfileList();
-            var x = profiles.FindIndex(prf => prf.Id == 9999);
+            var x = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (x < 0)
             {
                 throw new Exception("Profile not found");
@@ -1089,7 +1088,7 @@ namespace NeuroNodeController.Data.Daos
         public void UpdateAdvancedHIDKey(string hidKey)
         {
             var profiles = RetrieveProfileList();
-            var x = profiles.FindIndex(prf => prf.Id == 9999);
+            var x = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (x < 0)
             {
                 throw new Exception("Profile not found");
@@ -1110,7 +1109,7 @@ namespace NeuroNodeController.Data.Daos
 
             profiles[x].Mode = mode;
 
-            var y = profiles.FindIndex(prf => prf.Id == 9999);
+            var y = profiles.FindIndex(prf => prf.Id == Constants.WorkingCopyId);
             if (y < 0)
             {
                 throw new Exception("Profile not found");

@@ -144,8 +144,7 @@ namespace NeuroNodeController.UI.UserControls
         }
         public void InitSettings(bool IsWorkingCopy)
         {
-            var availableCultures = WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.MergedAvailableCultures.ToList();
-            AvailableCultures = availableCultures;
+            AvailableCultures = WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.MergedAvailableCultures.ToList();
             _lastCultureSelected = WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.Culture.ToString();
 
             if (IsWorkingCopy)
@@ -254,7 +253,7 @@ namespace NeuroNodeController.UI.UserControls
             }
 
             NeuroNodeService.SendAllSettings(_profile);
-            if (_profile.Id == 9999 || needToSave)
+            if (_profile.Id == Constants.WorkingCopyId || needToSave)
             {
                 // Make profile label show '*'
                 // because settings have changed

@@ -16,7 +16,6 @@ namespace NeuroNodeController.UI.UserControls
     public partial class BetaFeatures : UserControl
     {
         private NeuroNodeController.UI.Models.ProfileState _profileState;
-        public const int WorkingCopyId = 9999;
         public INeuroNodeConnection Connection { get; set; }
         public INeuroNodeProfileDao NeuroNodeProfileDao { get; set; }
         public INeuroNodeService NeuroNodeService { get; set; }
@@ -435,7 +434,7 @@ namespace NeuroNodeController.UI.UserControls
 
             // Read in the profiles
             var profiles = NeuroNodeProfileDao.RetrieveProfileList();
-            var index = profiles?.FindIndex(x => x.Id == WorkingCopyId);
+            var index = profiles?.FindIndex(x => x.Id == Constants.WorkingCopyId);
 
             if (index is not null)
             {

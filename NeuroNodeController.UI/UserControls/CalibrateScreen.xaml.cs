@@ -503,8 +503,7 @@ namespace NeuroNodeController.UI.UserControls
             _activateKeyword = ResourceProvider.Get("Activate");
             _releaseKeyword = ResourceProvider.Get("Release");
             _holdKeyword = ResourceProvider.Get("Hold");
-            List<CalibrationInstruction> instructions = await ReadInstructionFile(InstructionFileName.Value);
-            _instructions = instructions;
+            _instructions = await ReadInstructionFile(InstructionFileName.Value);
 
             if (_instructions.Count == 0)
             {
@@ -775,7 +774,7 @@ namespace NeuroNodeController.UI.UserControls
 
             NeuroNodeService.SendAllSettings(_profile);
 
-            if (_profile.Id == 9999 || settingsHaveChanged)
+            if (_profile.Id == Constants.WorkingCopyId || settingsHaveChanged)
             {
                 return ProfileState.Dirty;
             }

@@ -46,7 +46,6 @@ namespace NeuroNodeController.UI.UserControls
 
         private void Send_Click(object sender, RoutedEventArgs e)
         {
-            Command cmd = BuildCommand();
             connection.Send(BuildCommand());
         }
 

@@ -103,9 +103,8 @@ namespace NeuroNodeController.UI.UserControls
 
                 if (_dialogController == null)
                 {
-                    var dialog = await DialogManager.ShowProgressAsync((MetroWindow)Application.Current.MainWindow, ResourceProvider.Get("Connecting").ToString(), message, true);
+                    _dialogController = await DialogManager.ShowProgressAsync((MetroWindow)Application.Current.MainWindow, ResourceProvider.Get("Connecting").ToString(), message, true);
 
-                    _dialogController = dialog;
                     _dialogController.Canceled += OnConnectingCanceled;
                     _dialogController.Minimum = 0.0;
                     _dialogController.Maximum = PROGRESS_MAX;

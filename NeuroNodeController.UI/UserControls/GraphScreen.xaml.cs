@@ -649,7 +649,7 @@ namespace NeuroNodeController.UI.UserControls
                 foreach (var savedProfile in savedProfiles)
                 {
                     var saveProfile = new KeyValuePair<string, int>(savedProfile.Name, savedProfile.Id);
-                    if (savedProfile.Id!=9999)
+                    if (savedProfile.Id!=Constants.WorkingCopyId)
                     {
                         saveDialog.ProfileList.Add(saveProfile);
                         
@@ -662,9 +662,8 @@ namespace NeuroNodeController.UI.UserControls
                     }
 
                 }
-                bool? isEnabled = saveDialog.ShowDialog();
 
-                if (isEnabled == true)
+                if (saveDialog.ShowDialog() == true)
                 {               
                     if (saveDialog.SaveProfile)
                     {

@@ -102,16 +102,16 @@ namespace NeuroNodeController.UI.UserControls
                 {
                     KeyValuePair<string, int> kvp = new KeyValuePair<string, int>(element.Name, element.Id);
 
-                    if (element.Id != 9999) // Hide Default profile
+                    if (element.Id != Constants.WorkingCopyId) // Hide Default profile
                         ProfileList.Add(kvp);
 
-                    if (element.Id != 0)
+                    if (element.Id != Constants.DefaultId)
                         SelectedProfile = kvp;
                 }
 
                 foreach (KeyValuePair<string, int> kvp in ProfileList)
                 {
-                    if (kvp.Value == 0)
+                    if (kvp.Value == Constants.DefaultId)
                         SelectedProfile = kvp;
                 }
             }

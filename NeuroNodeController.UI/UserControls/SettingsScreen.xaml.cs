@@ -175,7 +175,7 @@ namespace NeuroNodeController.UI.UserControls
 
             NeuroNodeService.SendAllSettings(_profile);
 
-            if (_profile.Id == 9999 || settingsHaveChanged)
+            if (_profile.Id == Constants.WorkingCopyId || settingsHaveChanged)
             {
                 return ProfileState.Dirty;
             }
@@ -201,7 +201,7 @@ namespace NeuroNodeController.UI.UserControls
 
             NeuroNodeService.SendThresholdSettings(_profile);
 
-            if (_profile.Id == 9999 || settingsHaveChanged)
+            if (_profile.Id == Constants.WorkingCopyId || settingsHaveChanged)
             {
                 return ProfileState.Dirty;
             }

@@ -264,11 +264,11 @@ namespace NeuroNodeController.UI.Windows
                 if (_firstConnection)
                 {
                     var list = NeuroNodeProfileDao.RetrieveProfileList();
-                    var index = list?.FindIndex(x => x.Id == 9999);
+                    var index = list?.FindIndex(x => x.Id == Constants.WorkingCopyId);
                     if(index.HasValue && index >= 0)
                     {
                         ProfileState = ProfileState.Device;
-                        _profile = NeuroNodeProfileDao.SetCurrentProfile(new KeyValuePair<string,int>(list[index.Value].Name, 9999));
+                        _profile = NeuroNodeProfileDao.SetCurrentProfile(new KeyValuePair<string,int>(list[index.Value].Name, Constants.WorkingCopyId));
                         GraphScreen.CurrentProfileState = ProfileState;
                     }                    
                 }
@@ -349,7 +349,7 @@ namespace NeuroNodeController.UI.Windows
                 {
                     var item = new KeyValuePair<string, int>(profile.Name, profile.Id);
 
-                    if (profile.Id == 9999)
+                    if (profile.Id == Constants.WorkingCopyId)
                     {
                         factory = item;
                         continue;
@@ -519,7 +519,7 @@ namespace NeuroNodeController.UI.Windows
             foreach (var profile in NeuroNodeProfileDao.RetrieveProfileList())
             {
                 KeyValuePair<string, int> profileName = new KeyValuePair<string, int>(profile.Name, profile.Id);
-                if (profile.Id != 9999)
+                if (profile.Id != Constants.WorkingCopyId)
                 {
                     ProfileScreen.ProfileList.Add(profileName);
                 }
@@ -678,7 +678,7 @@ namespace NeuroNodeController.UI.Windows
 
         private async void ProfileSettings_OnOkClick()
         {
-            if (ProfileScreen.SelectedProfile.Value == 9999)
+            if (ProfileScreen.SelectedProfile.Value == Constants.WorkingCopyId)
             {
                 await this.ShowMessageAsync(ResourceProvider.Get("InvalidSelection"), ResourceProvider.Get("CannotSelectFactorySettings"));
             }
@@ -993,7 +993,7 @@ namespace NeuroNodeController.UI.Windows
                 {
                     var item = new KeyValuePair<string, int>(profile.Name, profile.Id);
 
-                    if (profile.Id != 9999)
+                    if (profile.Id != Constants.WorkingCopyId)
                     {
                         dialog.ProfileList.Add(item);
                     }

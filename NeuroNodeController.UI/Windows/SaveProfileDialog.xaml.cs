@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using NeuroNodeController.UI.Models;
+using NeuroNodeController.Data.Models;
 using System.Collections.ObjectModel;
 using NeuroNodeController.Localization.Extensions;
 
@@ -255,7 +256,7 @@ namespace NeuroNodeController.UI.Windows
 
         private void SelectedProfile_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (SelectedProfile.Value == 0) //default account
+            if (SelectedProfile.Value == Constants.DefaultId) //default account
             {
                 btnDialogOk.IsEnabled = false; //disable save button
             }

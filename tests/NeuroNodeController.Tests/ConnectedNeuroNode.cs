@@ -67,11 +67,11 @@ namespace NeuroNodeController.Tests
 
             Connection.Connect();
             WaitUntil(() => IsConnected == true, "the connection");
-            ProfileDao.SetCurrentProfile(new KeyValuePair<string, int>("Working Copy", 9999));
+            ProfileDao.SetCurrentProfile(new KeyValuePair<string, int>("Working Copy", Constants.WorkingCopyId));
             ReadAll(Service.ReadSettings);
 
             // Put the NeuroNode back to the default profile, whatever an earlier test left on it.
-            Service.SendAllSettings(ProfileDao.RetrieveProfileList().Single(p => p.Id == 0));
+            Service.SendAllSettings(ProfileDao.RetrieveProfileList().Single(p => p.Id == Constants.DefaultId));
             ReadAll(Service.ReadSettings);
             ReadAll(Service.ReadAdvancedSettings);
         }
