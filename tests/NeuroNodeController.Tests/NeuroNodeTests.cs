@@ -14,7 +14,7 @@ using Xunit;
 namespace NeuroNodeController.Tests
 {
     /// <summary>
-    /// The Bluetooth jobs, from the library call to the simulated NeuroNode and back.
+    /// What the Bluetooth library does for the program, from the library call to the simulated NeuroNode and back.
     /// </summary>
     [Collection("Settings")]
     public class NeuroNodeTests : IDisposable
